@@ -1,0 +1,71 @@
+using Com.Galnobex.LoIntegration.Definitions;
+using Com.Galnobex.LoIntegration.Extensions;
+using Com.Galnobex.LoIntegration.Interfaces.Web;
+
+namespace Com.Galnobex.LoIntegration.Web
+{
+	/// <summary>
+	/// Contains the container details for a REST API response.
+	/// </summary>
+	public class RestObjectResponse : IRestApiResponse
+	{
+		private readonly string _rawJson;
+
+		/// <summary>
+		/// Constructs an instance of the response container class.
+		/// </summary>
+		/// <param name="hdr">Embedded <see cref="ResponseHeader"/>.</param>
+		/// <param name="rawJsonOrDesc">The raw JSON received on response, or the description of why
+		/// the request failed.</param>
+		public RestObjectResponse(ResponseHeader hdr, string rawJsonOrDesc)
+		{
+			Header = hdr;
+			// Error and Message both start as the return code, so a successful response still has
+			// a non-null Error such as "OK". ForStringError then overwrites Error only.
+			Error = Message = Header.ReturnCode;
+			_rawJson = rawJsonOrDesc;
+		}
+
+		/// <summary>
+		/// Constructs an instance of the response container for the indicated error because of circumstances beyond the
+		/// underlying call in question.
+		/// </summary>
+		/// <param name="err">Error text.</param>
+		/// <returns>Error container response object.</returns>
+		public static IRestApiResponse ForStringError(string err) => new RestObjectResponse(new ResponseHeader(), null) { Error = err };
+
+		/// <summary>
+		/// Gets the response header object, if possible.
+		/// </summary>
+		public ResponseHeader Header { get; }
+
+		/// <summary>
+		/// Gets a message indicating the general result of a server call overall(success/fail). 
+		/// </summary>
+		public string Message { get; }
+		/// <summary>
+		/// Gets the raw JSON result (<code>null</code> if parsing was not possible).
+		/// </summary>
+		public string RawJson => _rawJson;
+
+		/// <summary>
+		/// Yields whether the remote API operation succeeded.
+		/// </summary>
+		public bool Success => Header?.Success ?? false;
+		/// <summary>
+		/// Indicates whether there is actually any raw data available to the consumer through the
+		/// <see cref="RawJson"/> method, regardless of its validity or possibility.
+		/// </summary>
+		public bool IsDataAvailable => _rawJson.HasValue(true);
+		/// <summary>
+		/// Gets a description of the error that occurred, if possible.
+		/// </summary>
+		public override string ToString() => Success ? nameof(Success) : "Fail: " + Error;
+
+		// Note: Also set from ForStringError after construction, so it needs a private setter
+		/// <summary>
+		/// Gets a description of an error if one was encountered.
+		/// </summary>
+		public string Error { get; private set; }
+    }
+}
