@@ -143,7 +143,7 @@ public class MessageBoxParameters(
         get => _subMessage;
         // SubMessageVisibility is derived from this value, so its name is raised with the change
         // to keep the binding current.
-        set => ChangeAndNotify(ref _subMessage, value, nameof(SubMessageVisibility));
+        set => ChangeAndNotify(ref _subMessage, value, nameof(SubMessage), nameof(SubMessageVisibility));
     }
 
     private StringItem[]? _subMessageTwoItems = subMessageTwoItems;
@@ -153,7 +153,7 @@ public class MessageBoxParameters(
         get => _subMessageTwoItems;
         // SubSubMessageVisibility depends on the array length and is notified along with the
         // items.
-        set => ChangeAndNotify(ref _subMessageTwoItems, value, nameof(SubSubMessageVisibility));
+        set => ChangeAndNotify(ref _subMessageTwoItems, value, nameof(SubSubMessageItems), nameof(SubSubMessageVisibility));
     }
 
     /// <inheritdoc />

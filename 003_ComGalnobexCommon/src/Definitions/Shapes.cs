@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using Com.Galnobex.Common.Data;
 using Com.Galnobex.Common.Extensions;
-using Com.Galnobex.Common.Interfaces.Collections;
 using Com.Galnobex.Common.Pattern;
 
 namespace Com.Galnobex.Common.Definitions

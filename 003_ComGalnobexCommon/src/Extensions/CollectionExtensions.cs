@@ -82,6 +82,14 @@ namespace Com.Galnobex.Common.Extensions
             return data.SafeCount() <= 0 ? string.Empty : string.Join(" ", data.Select(b => hex ? $"{b:x2}" : $"{b:000}"));
         }
 
+        /// <summary>
+        /// Aggregate that gives the default value for a null or empty collection instead of throwing.
+        /// </summary>
+        public static T? SafeAggregate<T>(this IEnumerable<T>? self, Func<T, T, T> func)
+        {
+            return self != null && self.Any() ? self.Aggregate(func) : default;
+        }
+
         public static int SafeCount<T>(this ICollection<T>? thisList)
         {
             return thisList?.Count ?? 0;

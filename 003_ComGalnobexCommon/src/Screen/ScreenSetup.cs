@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using Windows.Win32;
-using Windows.Win32.Devices.Display;
 using Windows.Win32.Foundation;
 using Windows.Win32.Graphics.Gdi;
 using Com.Galnobex.Common.Definitions;

@@ -27,7 +27,7 @@ namespace Com.Galnobex.Common.Web
     /// unbounded; a value of 0 or 1 gives exactly one attempt. For example, retryTimeout 5 means
     /// unlimited tries, while retryTimeout 1 means a single try.
     /// </summary>
-    public static IRestApiCallParameters CreateWithProcessing(Func<IReadOnlyList<(string Name, string Value)>> contentPairsGetter,
+    public static IRestApiCallParameters CreateWithProcessing(Func<IReadOnlyList<(string Key, string Value)>> contentPairsGetter,
           Func<IRestApiResponse, bool>? resultAction = null, int retryTimeout = 0, bool trace = true)
         => new RestApiCallParameters
         {
@@ -63,7 +63,7 @@ namespace Com.Galnobex.Common.Web
     /// A delegate rather than a fixed list, so the pairs are produced only when the getter is
     /// invoked.
     /// </summary>
-    public Func<IReadOnlyList<(string Name, string Value)>>? ContentPairsGetter { get; set; }
+    public Func<IReadOnlyList<(string Key, string Value)>>? ContentPairsGetter { get; set; }
     public int RetryTimeout { get; set; }
     public Func<IRestApiResponse, bool>? ResultAction { get; set; }
 

@@ -123,7 +123,7 @@ namespace Com.Galnobex.Logging.Pattern
             // configured.
             GenericLogger.Logger = this;
 
-            _user = WindowsIdentity.GetCurrent().Name;
+            _user = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent().Name : Environment.UserName;
             _displayLogThreshold = 10000;
             _displayLogs = new ObservableCollectionEx<IGalnobexLog>();
         }
@@ -662,7 +662,7 @@ namespace Com.Galnobex.Logging.Pattern
                     // do a bulk add if anything is valid
                     if (lst.SafeCount() > 0)
                     {
-                        _displayLogs.AddRangeNotify(lst);
+                        _displayLogs.AddRangeNotify(lst, false);
 
                         // we're going to trim from the display collection
                         // instead of trimming lists and refreshing it

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml;
 using Windows.Graphics;
 using Windows.Win32;
 using Windows.Win32.Graphics.Gdi;
-using Windows.Win32.UI.Shell;
 
 namespace Com.Galnobex.Common.Interfaces.Screen
 {

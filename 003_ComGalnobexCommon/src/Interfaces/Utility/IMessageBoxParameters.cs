@@ -1,5 +1,4 @@
 using Com.Galnobex.Common.Definitions;
-using Com.Galnobex.Common.UI.ViewModels;
 
 namespace Com.Galnobex.Common.Interfaces.Utility
 {

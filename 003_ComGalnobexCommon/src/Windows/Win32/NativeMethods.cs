@@ -8,7 +8,7 @@ using Windows.Win32.UI.WindowsAndMessaging;
 
 namespace Windows.Win32
 {
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.49-beta+91f5c15987")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.49-beta+91f5c15987")]
     internal static class PInvoke
     {
         #region PInvoke
@@ -27,6 +27,8 @@ namespace Windows.Win32
         internal const uint WTS_SESSION_REMOTE_CONTROL = 0x9;
         internal const uint NOTIFY_FOR_THIS_SESSION = 0;
         internal const uint NOTIFY_FOR_ALL_SESSIONS = 1;
+        internal const uint ICON_SMALL = 0;
+        internal const uint MONITORINFOF_PRIMARY = 1;
 
 
         // https://learn.microsoft.com/en-us/windows/win32/api/handleapi/nf-handleapi-closehandle
@@ -308,7 +310,7 @@ namespace Windows.Win32
 namespace Windows.Win32.UI.WindowsAndMessaging
 {
     #region Native struct
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.49-beta+91f5c15987")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.49-beta+91f5c15987")]
     internal struct WINDOWPLACEMENT
     {
         internal uint length;
@@ -317,8 +319,8 @@ namespace Windows.Win32.UI.WindowsAndMessaging
         private SHOW_WINDOW_CMD _showCmd;
 
         internal SHOW_WINDOW_CMD showCmd { get => _showCmd; set => _showCmd = value; }
-        internal System.Drawing.Point ptMinPosition;
-        internal System.Drawing.Point ptMaxPosition;
+        internal global::System.Drawing.Point ptMinPosition;
+        internal global::System.Drawing.Point ptMaxPosition;
         internal Windows.Win32.Foundation.RECT rcNormalPosition;
     }
     #endregion

@@ -1,10 +1,10 @@
-using Com.Galnobex.LoIntegration.Pattern;
+using Com.Galnobex.Common.Pattern;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Windows.Threading;
+using Microsoft.UI.Xaml;
 
-namespace Com.Galnobex.LoIntegration.Utility
+namespace Com.Galnobex.Common.Utility
 {
 	/// <summary>
 	/// Make a "resettable" timer that will do something after a block of 'activity' that doesn't continually
@@ -31,9 +31,9 @@ namespace Com.Galnobex.LoIntegration.Utility
 		{
 			if (useDispatcher)
 			{
-				// Only the System.Timers path is supported; the DispatcherTimer field is never
-				// assigned here.
-				throw new NotSupportedException();
+				// The DispatcherTimer belongs to the creating (UI) thread, so the action runs there.
+				_timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(msecTimeout) };
+				_timer.Tick += TimerTick;
 			}
 			
 			_timeout = msecTimeout;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Com.Galnobex.LoIntegration.Utility
+namespace Com.Galnobex.Common.Utility
 {
 	/// <summary>
 	/// Make a "resettable" timer that will do something after a block of 'activity' that doesn't continually
@@ -11,8 +11,7 @@ namespace Com.Galnobex.LoIntegration.Utility
 		private int _count;
 
 		/// <summary>
-		/// Passing true throws NotSupportedException in the base constructor, so
-		/// CreateForDispatcher always throws.
+		/// Passing true runs the action on a DispatcherTimer of the creating thread.
 		/// </summary>
 		private ResettableExec(int msecTimeout, bool useDispatcher) : base(msecTimeout, useDispatcher)
 		{}
@@ -31,9 +30,9 @@ namespace Com.Galnobex.LoIntegration.Utility
 		/// <summary>
 		/// Create a resettable exec timer for the dispatcher thread.
 		/// </summary>
-		/// <param name="msecTimeout">The number of milliseconds to wait until firing the 'timer'.</param>
+		/// <param name="msecTimeout">The number of milliseconds to wait until firing the 'timer'; 0 fires on the dispatcher's next pass.</param>
 		/// <returns>An instance of <see cref="ResettableExec"/>.</returns>
-		public static ResettableExec CreateForDispatcher(int msecTimeout)
+		public static ResettableExec CreateForDispatcher(int msecTimeout = 0)
 		{
 			return new ResettableExec(msecTimeout, true);
 		}

@@ -1,10 +1,10 @@
-using Com.Galnobex.LoIntegration.Extensions;
-using Com.Galnobex.LoIntegration.Interfaces.Utility;
-using Com.Galnobex.LoIntegration.Pattern;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Interfaces.Utility;
+using Com.Galnobex.Common.Pattern;
 using System;
 using System.Threading;
 
-namespace Com.Galnobex.LoIntegration.Utility
+namespace Com.Galnobex.Common.Utility
 {
 	/// <summary>
 	/// A reentrancy guard that will use a sempahore-type pattern to only allow logic to move forward when it thinks it can.

@@ -1,11 +1,11 @@
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using Com.Galnobex.LoIntegration.Definitions;
-using Com.Galnobex.LoIntegration.Extensions;
-using Com.Galnobex.LoIntegration.Pattern;
+using Com.Galnobex.Common.Definitions;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Pattern;
 
-namespace Com.Galnobex.LoIntegration.Web
+namespace Com.Galnobex.Common.Web
 {
 	public static class PingHelper
 	{

@@ -2,10 +2,11 @@ using System;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
-using Com.Galnobex.LoIntegration.Threading;
-using Com.Galnobex.LoIntegration.Utility;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Threading;
+using Com.Galnobex.Common.Utility;
 
-namespace Com.Galnobex.LoIntegration.Web
+namespace Com.Galnobex.Common.Web
 {
 	public sealed class NetworkHelper : NotifiableBase, IDisposable
 	{
@@ -17,8 +18,10 @@ namespace Com.Galnobex.LoIntegration.Web
 
 		private readonly RestrictedRepeatTimer _pingTimer;
 
-		private const string PingDestinationOne = "8.8.8.8";
-		private const string PingDestinationTwo = "1.1.1.1";
+		// The GALNOBEX_PING_HOST setting points both pings at another host, such as this machine
+		// in tests and runs.
+		private static readonly string PingDestinationOne = Environment.GetEnvironmentVariable("GALNOBEX_PING_HOST") ?? "8.8.8.8";
+		private static readonly string PingDestinationTwo = Environment.GetEnvironmentVariable("GALNOBEX_PING_HOST") ?? "1.1.1.1";
 
 		private bool _inPing;
 

@@ -1,7 +1,8 @@
 using System.Net;
-using Com.Galnobex.LoIntegration.Definitions;
+using System.Text.Json.Serialization;
+using Com.Galnobex.Common.Definitions;
 
-namespace Com.Galnobex.LoIntegration.Web
+namespace Com.Galnobex.Common.Web
 {
 	/// <summary>
 	/// Contains helper functions for constructing, validating or otherwise using/handling REST API requests and responses.
@@ -21,7 +22,8 @@ namespace Com.Galnobex.LoIntegration.Web
 			TraceType traceType,
 			HttpStatusCode status,
 			string rawJsonOrDesc,
-			int maxDumpLength)
+			int maxDumpLength,
+			JsonConverter[] converters = null)
 		{
 			string converted = null;
 			// ReturnCode and Value are both just the status name, for example "OK" or "NotFound".
@@ -34,7 +36,7 @@ namespace Com.Galnobex.LoIntegration.Web
 				converted = rawJsonOrDesc;
 			}
 
-			return new RestObjectResponse(hdr, converted);
+			return new RestObjectResponse(hdr, converted, converters);
 		}
 
 		/// <summary>

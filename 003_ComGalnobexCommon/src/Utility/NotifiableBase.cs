@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-namespace Com.Galnobex.LoIntegration.Utility
+namespace Com.Galnobex.Common.Utility
 {
 	/// <summary>
 	/// Makes an object one capable of firing off property change notifications, e.g. in an MVVM infrastructure.

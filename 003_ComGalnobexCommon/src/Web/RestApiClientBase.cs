@@ -9,11 +9,12 @@ using System.Net.Security;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Com.Galnobex.LoIntegration.Definitions;
-using Com.Galnobex.LoIntegration.Extensions;
-using Com.Galnobex.LoIntegration.Utility;
+using System.Text.Json.Serialization;
+using Com.Galnobex.Common.Definitions;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Utility;
 
-namespace Com.Galnobex.LoIntegration.Web
+namespace Com.Galnobex.Common.Web
 {
 	/// <summary>
 	/// Contains the base implementation for a resilent REST API interaction layer which can handle physical network availability issues also.
@@ -62,7 +63,7 @@ namespace Com.Galnobex.LoIntegration.Web
 		/// </summary>
 		/// <param name="username">New username to use.</param>
 		/// <param name="password">New password to use.</param>
-		protected void ClientInit(string username, string password)
+		protected void ClientInit(string username = null, string password = null)
 		{
 			// Only a client that was actually created is disposed. A Lazy that was never used
 			// holds nothing to release.
@@ -154,22 +155,22 @@ namespace Com.Galnobex.LoIntegration.Web
 		/// <param name="method">Method to call on the client.</param>
 		/// <param name="ct">The <see cref="CancellationToken"/> which controls the operation.</param>
 		/// <param name="contentType"><see cref="ContentType"/> of the payload being sent.</param>
-		/// <param name="payload">The payload to send.</param>
+		/// <param name="jsonBody">The payload to send.</param>
 		/// <param name="headers">Header pairs to send on the call.</param>
 		/// <returns>The call can run asynchronously, and the result is the standard REST API response object.</returns>
 		public Task<Interfaces.Web.IRestApiResponse> CallMethodDirectAsync(
 			string referenceName,
 			string uriFragment,
 			HttpMethod method,
-			CancellationToken ct,
-			string payload = null,
+			CancellationToken ct = default,
+			string jsonBody = null,
 			ContentType? contentType = default,
 			params HeaderPair[] headers)
 		{
 			var prms = new RestApiCallParameters()
 			{
 				UriIsFull = true,
-				Payload = payload,
+				Payload = jsonBody,
 				PayloadType = contentType.GetValueOrDefault(),
 				Headers = headers
 			};
@@ -534,7 +535,8 @@ namespace Com.Galnobex.LoIntegration.Web
 						traceType,
 						callResult.code,
 						callResult.result,
-						_maxJsonDumpLength);
+						_maxJsonDumpLength,
+						Converters);
 
 					if (ct.IsCancellationRequested)
 					{
@@ -924,6 +926,12 @@ namespace Com.Galnobex.LoIntegration.Web
 		/// </summary>
 		/// <remarks>May be recalculated at runtime.</remarks>
 		public abstract string ServerRoot { get; }
+
+		/// <summary>
+		/// Converters that the responses use to read JSON, such as interface types into their
+		/// classes. None by default.
+		/// </summary>
+		protected virtual JsonConverter[] Converters => null;
 
 		/// <summary>
 		/// Default timeout for connections on newly created connections.

@@ -1,8 +1,9 @@
-using Com.Galnobex.LoIntegration.Definitions;
-using Com.Galnobex.LoIntegration.Extensions;
-using Com.Galnobex.LoIntegration.Interfaces.Web;
+using Com.Galnobex.Common.Definitions;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Interfaces.Web;
+using System.Text.Json.Serialization;
 
-namespace Com.Galnobex.LoIntegration.Web
+namespace Com.Galnobex.Common.Web
 {
 	/// <summary>
 	/// Contains the container details for a REST API response.
@@ -10,6 +11,7 @@ namespace Com.Galnobex.LoIntegration.Web
 	public class RestObjectResponse : IRestApiResponse
 	{
 		private readonly string _rawJson;
+		private readonly JsonConverter[] _converters;
 
 		/// <summary>
 		/// Constructs an instance of the response container class.
@@ -17,8 +19,10 @@ namespace Com.Galnobex.LoIntegration.Web
 		/// <param name="hdr">Embedded <see cref="ResponseHeader"/>.</param>
 		/// <param name="rawJsonOrDesc">The raw JSON received on response, or the description of why
 		/// the request failed.</param>
-		public RestObjectResponse(ResponseHeader hdr, string rawJsonOrDesc)
+		/// <param name="converters">Converters that <see cref="Get{T}"/> reads the JSON with.</param>
+		public RestObjectResponse(ResponseHeader hdr, string rawJsonOrDesc, JsonConverter[] converters = null)
 		{
+			_converters = converters ?? [];
 			Header = hdr;
 			// Error and Message both start as the return code, so a successful response still has
 			// a non-null Error such as "OK". ForStringError then overwrites Error only.
@@ -47,6 +51,28 @@ namespace Com.Galnobex.LoIntegration.Web
 		/// Gets the raw JSON result (<code>null</code> if parsing was not possible).
 		/// </summary>
 		public string RawJson => _rawJson;
+
+		/// <summary>
+		/// Reads the raw JSON as <typeparamref name="T"/>, with the given converters in place of the
+		/// response's own. Null when there is no JSON or it does not read.
+		/// </summary>
+		public T Get<T>(JsonConverter[] overrideConverters = null) where T : class
+			=> _rawJson.FromJson<T>(overrideConverters ?? _converters);
+
+		/// <summary>
+		/// Reads the raw JSON as a list of <typeparamref name="T"/>.
+		/// </summary>
+		public List<T> GetList<T>(JsonConverter[] overrideConverters = null) where T : class
+			=> Get<List<T>>(overrideConverters);
+
+		/// <summary>
+		/// Reads the raw JSON as <typeparamref name="T"/> and extracts a part of it; a new, empty
+		/// part when the JSON does not read.
+		/// </summary>
+		public TE GetAndExtract<T, TE>(Func<T, TE> extractor, JsonConverter[] overrideConverters = null)
+			where T : class
+			where TE : class, new()
+			=> Get<T>(overrideConverters) is { } graph ? extractor(graph) : new TE();
 
 		/// <summary>
 		/// Yields whether the remote API operation succeeded.

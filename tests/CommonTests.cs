@@ -1,0 +1,109 @@
+using System.ComponentModel;
+using System.Text.Json.Serialization;
+using Com.Galnobex.Common.Definitions;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Json;
+using Com.Galnobex.Common.Utility;
+using Com.Galnobex.Common.Web;
+
+namespace Galnobex.Tests;
+
+public class CommonTests
+{
+    public interface IStamp
+    {
+        string? Name { get; }
+        DateTime? At { get; }
+    }
+
+    public class Stamp : IStamp
+    {
+        [JsonPropertyName("name")] public string? Name { get; set; }
+        [JsonPropertyName("at")] public DateTime? At { get; set; }
+    }
+
+    private static readonly JsonConverter[] Converters = [new JsonConcreteConverter<IStamp, Stamp>(), new JsonDateTimeConverter()];
+
+    [Fact]
+    public void InterfaceTypedJsonReadsThroughItsClassWithServerTimesAsLocal()
+    {
+        var list = """[{"name":"a","at":"2024-05-01 10:20:30"},{"name":"b","at":"2024-05-01T10:20:30+02:00"}]""".FromJson<IStamp[]>(Converters);
+
+        Assert.IsType<Stamp>(list![0]);
+        Assert.Equal(new DateTime(2024, 5, 1, 10, 20, 30, DateTimeKind.Utc).ToLocalTime(), list[0].At);
+        Assert.Equal(new DateTime(2024, 5, 1, 8, 20, 30, DateTimeKind.Utc).ToLocalTime(), list[1].At);
+
+        var back = list[1].ToJson(false)!.FromJson<IStamp>(Converters);
+        Assert.Equal(("b", list[1].At), (back!.Name, back.At));
+        Assert.Null("not json".FromJson<IStamp>(Converters));
+    }
+
+    [Fact]
+    public async Task ResettableExecRunsTheLastActionOnceAfterABurst()
+    {
+        using var exec = ResettableExec.Create(150);
+        var runs = new List<int>();
+
+        for (var i = 1; i <= 5; i++)
+        {
+            var n = i;
+            exec.Trigger(() => runs.Add(n));
+            await Task.Delay(20);
+        }
+
+        Assert.Equal(5, exec.TripCount);
+        await Task.Delay(400);
+        Assert.Equal([5], runs);
+        Assert.Equal(0, exec.TripCount);
+    }
+
+    [Fact]
+    public void MessageBoxStackKeepsMessagesOldestFirstAndUpdatesThemById()
+    {
+        var t = new DateTime(2024, 1, 1, 12, 0, 0);
+        MessageBoxParameters Msg(string id, int minutes, string text = "m") =>
+            new(id, "title", text, "sub", MessageButton.Ok, dtInfo: t.AddMinutes(minutes));
+        var stack = new MessageBoxStack();
+        stack.Update(Msg("b", 2), Msg("a", 1));
+        var c = Msg("c", 3);
+        stack.Update(c);
+
+        var untouched = stack.Update(Msg("b", 2, "changed"), Msg("d", 0));
+
+        Assert.Equal(["d", "a", "b", "c"], stack.Messages.Select(m => m.Id));
+        Assert.Equal("changed", stack.Messages[2].Message);
+        Assert.Equal(["a", "c"], untouched.Select(m => m.Id));
+        stack.Remove(stack.IndexOf(c));
+        Assert.Equal(["d", "a", "b"], stack.Messages.Select(m => m.Id));
+    }
+
+    [Fact]
+    public void MessageTextChangesNotifyTheTextAndItsVisibilityAndCountdownRunsFiveToZero()
+    {
+        var p = new MessageBoxParameters(1, "t", "m", "sub", MessageButton.Ok);
+        var raised = new List<string?>();
+        p.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+        p.SubMessage = "";
+        var shown = new List<string>();
+        while (p.MoveToNextCountdownValue("closing in {0} second{1}"))
+            shown.Add(p.SubSubMessageItems![0].Value);
+        shown.Add(p.SubSubMessageItems![0].Value);
+
+        Assert.Equal(nameof(p.SubMessage), raised[0]);
+        Assert.Equal(nameof(p.SubMessageVisibility), raised[1]);
+        Assert.Contains(nameof(p.SubSubMessageItems), raised);
+        Assert.Contains(nameof(p.SubSubMessageVisibility), raised);
+        Assert.Equal(["closing in 5 seconds", "closing in 4 seconds", "closing in 3 seconds", "closing in 2 seconds",
+                      "closing in 1 second", "closing in 0 second"], shown);
+        Assert.False(p.InCountdown);
+    }
+
+    [Fact]
+    public async Task PingTriesTheAlternativesAndReportsTimeoutWhenNoneAnswers()
+    {
+        Assert.Equal(PingResult.Ok, await PingHelper.PingAsync("host.invalid", 1, 10, "127.0.0.1"));
+        Assert.Equal(PingResult.Timeout, await PingHelper.PingAsync("host.invalid", 2, 10, "other.invalid"));
+        Assert.Equal(PingResult.Fail, await PingHelper.PingAsync(""));
+    }
+}

@@ -1,0 +1,22 @@
+using Com.Galnobex.Common.Pattern;
+using Com.Galnobex.Logging.Pattern;
+
+namespace Galnobex.Tests;
+
+public class LoggingTests
+{
+    [Fact]
+    public void DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger()
+    {
+        var marker = Guid.NewGuid().ToString();
+
+        LoggerSource.Default.WarningCallerLog(marker);
+        GenericLogger.Logger.ErrorCallerLog(marker + "-generic");
+
+        var log = Path.Combine(TestSetup.LocalAppData, "Galnobex", "log", "galnobex-app-log.txt");
+        using var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        var text = reader.ReadToEnd();
+        Assert.Contains($"WARN\t| {nameof(DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger)}: {marker}", text);
+        Assert.Contains($"ERROR\t| {nameof(DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger)}: {marker}-generic", text);
+    }
+}
