@@ -129,6 +129,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
 
     public bool SimulateError()
     {
+        this.PortError.TryFire(this);
         return false;
     }
 
@@ -150,7 +151,11 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
             {
                 _connected = validPingState;
                 if (_connected)
+                {
                     setLedParameters(0, 0, false);
+                    // Like a real port once opened, a link that comes up reports ready.
+                    this.Ready.TryFire(this);
+                }
                 else
                     setDefaultLedParameters();
             }

@@ -11,5 +11,6 @@ public enum PanicButtonState
     Acknowledged,
     AcknowledgedManual,
     Responding,
-    Connected
+    Connected,
+    NoHardwareFound
 }

@@ -62,6 +62,7 @@ namespace Com.Galnobex.Hardware.Management
             _ops.Add(HookPort(ops));
 
             _logger = logger;
+            CheckIsAvailable();
         }
 
         /// <summary>
