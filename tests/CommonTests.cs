@@ -41,18 +41,18 @@ public class CommonTests
     [Fact]
     public async Task ResettableExecRunsTheLastActionOnceAfterABurst()
     {
-        using var exec = ResettableExec.Create(150);
+        using var exec = ResettableExec.Create(500);
         var runs = new List<int>();
 
         for (var i = 1; i <= 5; i++)
         {
             var n = i;
             exec.Trigger(() => runs.Add(n));
-            await Task.Delay(20);
+            await Task.Delay(10);
         }
 
         Assert.Equal(5, exec.TripCount);
-        await Task.Delay(400);
+        await Task.Delay(1200);
         Assert.Equal([5], runs);
         Assert.Equal(0, exec.TripCount);
     }
