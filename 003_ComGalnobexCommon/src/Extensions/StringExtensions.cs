@@ -98,7 +98,7 @@ namespace Com.Galnobex.Common.Extensions
         /// <param name="cmpString">The second string (null acceptable values)</param>
         /// <param name="ignoreCase">True to ignore case when comparing</param>
         /// <returns><c>true</c> if <paramref name="self"/> is equal to <paramref name="cmpString"/>, else <c>false</c></returns>
-        public static bool SafeCompare(this string self, string cmpString, bool ignoreCase)
+        public static bool SafeCompare(this string self, string cmpString, bool ignoreCase = false)
         {
             // Null equals null, and null never equals a non-null string.
             if (self != null)   // Lets get the happy path out of the way:

@@ -152,7 +152,7 @@ public static class AppMessages
 	public static MessageBoxParameters GetPanicAlert(IPanicAlert pa)
 	{
 		// Only accepted responses name responders; declines are left out.
-		var responses = pa.Responses?.Where(resp => resp.ActionType == ResponseAction.Accept).ToArray();
+		var responses = pa.Responses?.Where(resp => resp.ActionType == ResponseAction.Responding).ToArray();
 		var responseCnt = responses?.Length ?? 0;
 		List<StringItem>? emphasisedList = null;
 

@@ -55,10 +55,10 @@ public class ActiveAlertsManager : IActiveAlertsManager
         var trigerring = _alerts.FirstOrDefault(a => a.TriggeringStaffId.SafeCompare(staffId));
         if (trigerring == null) return ResponseAction.None;
 
-        // Any Affirm response yields Affirm; an existing alert with no Affirm yields Cancel.
-        return trigerring.Responses.SafeExists(r => r.ActionType == ResponseAction.Affirm) ? 
-            ResponseAction.Affirm : 
-            ResponseAction.Cancel;
+        // Any Responding response yields Responding; an existing alert with none yields NotResponding.
+        return trigerring.Responses.SafeExists(r => r.ActionType == ResponseAction.Responding) ? 
+            ResponseAction.Responding : 
+            ResponseAction.NotResponding;
     }
 
     /// <summary>

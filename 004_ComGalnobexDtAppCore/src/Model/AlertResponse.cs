@@ -41,13 +41,13 @@ public class AlertResponse : IAlertResponse
             // again on the next read.
             if (_ra == ResponseAction.None)
             {
-                if (Action == ResponseAction.Affirm.GetAttachedDescription())
+                if (Action == ResponseAction.Responding.GetAttachedDescription())
                 {
-                    _ra = ResponseAction.Affirm;
+                    _ra = ResponseAction.Responding;
                 }
-                else if (Action == ResponseAction.Cancel.GetAttachedDescription())
+                else if (Action == ResponseAction.NotResponding.GetAttachedDescription())
                 {
-                    _ra = ResponseAction.Cancel;
+                    _ra = ResponseAction.NotResponding;
                 }
             }
 

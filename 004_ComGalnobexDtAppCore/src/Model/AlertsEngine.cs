@@ -463,12 +463,12 @@ namespace Com.Galnobex.DtAppCore.Model
             // Work off the local service with button actions.
             switch (_alertsManager.GetResponseAction(current))
             {
-                case ResponseAction.MarkResponding:
+                case ResponseAction.Responding:
                     _logger?.WarningCallerLog($"Applying a button state of 'responding'");
                     _panicButtonState.Responding();
                     break;
 
-                case ResponseAction.ForcePress:
+                case ResponseAction.NotResponding:
                     _logger?.WarningCallerLog($"Applying a button state of 'force-press'");
                     _panicButtonState.ForcePress();
                     break;
@@ -507,7 +507,7 @@ namespace Com.Galnobex.DtAppCore.Model
             }
 
             // Button pairing credentials.
-            IAlertResult ar = await _rServer.PairAsync(_panicButtonState.AllButtonIds);
+            ResponseHeader ar = await _rServer.PairAsync(_panicButtonState.AllButtonIds);
             // A null result means the server call failed, so the saved id is left as it was and no
             // notification fires.
             if (ar != null)

@@ -168,7 +168,7 @@ public sealed class GalnobexRemoteApiService : RestApiClientBase, IGalnobexRemot
     ///     Gets the alerts from GalnobexWebApi that are currently active.
     /// </summary>
     /// <returns>A task that performs the operation.</returns>
-    public Task<(ResponseHeader header, IPanicAlertsPayload alerts)> GetActiveAlertsAsync()
+    public Task<(ResponseHeader Header, IPanicAlertsPayload? Payload)> GetActiveAlertsAsync()
     {
         if (!CanProceed(_pairingInfo.Current?.PanicButtonActiveAlertsUrl)) 
             return Task.FromResult(((ResponseHeader)null, (IPanicAlertsPayload)null));
@@ -240,7 +240,7 @@ public sealed class GalnobexRemoteApiService : RestApiClientBase, IGalnobexRemot
         {
             PanicAlertId = alertId,
             RespondingWindowsUser = winUser,
-            Action = (responding ? ResponseAction.Affirm : ResponseAction.Cancel).GetAttachedDescription()
+            Action = (responding ? ResponseAction.Responding : ResponseAction.NotResponding).GetAttachedDescription()
         }.ToJson();
 
         return CallMethodDirectAsync(
