@@ -19,6 +19,7 @@ internal static class TestSetup
     {
         Environment.SetEnvironmentVariable("GALNOBEX_PING_HOST", "127.0.0.1");
         Environment.SetEnvironmentVariable("LOCALAPPDATA", LocalAppData);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", LocalAppData);
         XmlConfigurator.Configure(LogManager.GetRepository(typeof(LoggerSource).Assembly), new FileInfo(Path.Combine(AppContext.BaseDirectory, "desktop-app.config")));
         LoggerSource.Default.DisplayLogsEnabled = false;
     }
