@@ -52,7 +52,10 @@ public class CommonTests
         }
 
         Assert.Equal(5, exec.TripCount);
-        await Task.Delay(1200);
+        // Other tests load the thread pool, so the timer may fire late: wait for it, then a while more.
+        for (var waited = 0; runs.Count == 0 && waited < 10000; waited += 100)
+            await Task.Delay(100);
+        await Task.Delay(600);
         Assert.Equal([5], runs);
         Assert.Equal(0, exec.TripCount);
     }
