@@ -41,18 +41,21 @@ public class CommonTests
     [Fact]
     public async Task ResettableExecRunsTheLastActionOnceAfterABurst()
     {
-        using var exec = ResettableExec.Create(150);
+        using var exec = ResettableExec.Create(500);
         var runs = new List<int>();
 
         for (var i = 1; i <= 5; i++)
         {
             var n = i;
             exec.Trigger(() => runs.Add(n));
-            await Task.Delay(20);
+            await Task.Delay(10);
         }
 
         Assert.Equal(5, exec.TripCount);
-        await Task.Delay(400);
+        // Other tests load the thread pool, so the timer may fire late: wait for it, then a while more.
+        for (var waited = 0; runs.Count == 0 && waited < 10000; waited += 100)
+            await Task.Delay(100);
+        await Task.Delay(600);
         Assert.Equal([5], runs);
         Assert.Equal(0, exec.TripCount);
     }
