@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Windows.Media;
 using Com.Galnobex.LoIntegration.Definitions;
+using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.LoIntegration.Extensions;
 using Com.Galnobex.LoIntegration.Interfaces.Pattern;
 

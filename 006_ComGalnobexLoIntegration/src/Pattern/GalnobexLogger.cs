@@ -11,10 +11,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Com.Galnobex.LoIntegration.Definitions;
+using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.LoIntegration.Extensions;
 using Com.Galnobex.LoIntegration.Interfaces.Pattern;
-using Com.Galnobex.LoIntegration.Interfaces.Utility;
-using Com.Galnobex.LoIntegration.Utility;
+using Com.Galnobex.Common.Interfaces.Utility;
+using Com.Galnobex.Common.Utility;
+using RelayCommandEx = Com.Galnobex.LoIntegration.Utility.RelayCommandEx;
 
 namespace Com.Galnobex.LoIntegration.Pattern
 {
@@ -54,7 +56,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
         {
             // Every construction replaces GenericLogger.Logger, so the instance built last
             // receives generic logging.
-            GenericLogger.Logger = this;
+            Common.Pattern.GenericLogger.Logger = this;
 
             _user = WindowsIdentity.GetCurrent().Name;
             _displayLogThreshold = 1000000;

@@ -1,4 +1,4 @@
-using Com.Galnobex.LoIntegration.Interfaces.Pattern;
+using Com.Galnobex.Common.Interfaces.Pattern;
 
 namespace Com.Galnobex.LoIntegration.Pattern
 {

@@ -1,5 +1,5 @@
 using System;
-using Com.Galnobex.LoIntegration.Interfaces.Pattern;
+using Com.Galnobex.Common.Interfaces.Pattern;
 
 namespace Com.Galnobex.LoIntegration.Pattern
 {

@@ -1,5 +1,5 @@
-using Com.Galnobex.LoIntegration.Interfaces.Pattern;
-using Com.Galnobex.LoIntegration.Pattern;
+using Com.Galnobex.Common.Interfaces.Pattern;
+using Com.Galnobex.Common.Pattern;
 using System;
 using System.Windows.Input;
 

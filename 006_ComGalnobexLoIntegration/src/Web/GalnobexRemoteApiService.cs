@@ -2,11 +2,14 @@ using System;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Com.Galnobex.Common.Definitions;
 using Com.Galnobex.LoIntegration.Definitions;
-using Com.Galnobex.LoIntegration.Extensions;
-using Com.Galnobex.LoIntegration.Interfaces.Pattern;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Interfaces.Pattern;
+using Com.Galnobex.Common.Interfaces.Web;
 using Com.Galnobex.LoIntegration.Interfaces.Web;
-using Com.Galnobex.LoIntegration.Utility;
+using Com.Galnobex.Common.Utility;
+using Com.Galnobex.Common.Web;
 
 namespace Com.Galnobex.LoIntegration.Web
 {
@@ -76,7 +79,7 @@ namespace Com.Galnobex.LoIntegration.Web
 
 			// t.Result is read inside ContinueWith, so a faulted call rethrows here and the
 			// returned task faults rather than yielding null.
-			return CallMethodDirectAsync(nameof(CallbackFromLegacyRequestAsync), url, HttpMethod.Post, json: content).ContinueWith(t => ReportResponse(t.Result));
+			return CallMethodDirectAsync(nameof(CallbackFromLegacyRequestAsync), url, HttpMethod.Post, jsonBody: content).ContinueWith(t => ReportResponse(t.Result));
 		}
 
 		public Task CallbackWithCloseAsync(string url)
@@ -87,7 +90,7 @@ namespace Com.Galnobex.LoIntegration.Web
 
 			var content = new LegacyCallbackClosePayload(url).ToJson();
 
-			return CallMethodDirectAsync(nameof(CallbackWithCloseAsync), url, HttpMethod.Post, json: content).ContinueWith(t => ReportResponse(t.Result));
+			return CallMethodDirectAsync(nameof(CallbackWithCloseAsync), url, HttpMethod.Post, jsonBody: content).ContinueWith(t => ReportResponse(t.Result));
 		}
 
 		/// <summary>

@@ -1,5 +1,5 @@
-using Com.Galnobex.LoIntegration.Definitions;
-using Com.Galnobex.LoIntegration.Interfaces.Web;
+using Com.Galnobex.Common.Definitions;
+using Com.Galnobex.Common.Interfaces.Web;
 using System;
 using System.Collections.Generic;
 

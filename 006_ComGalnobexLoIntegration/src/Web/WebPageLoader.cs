@@ -4,11 +4,12 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Com.Galnobex.LoIntegration.Args;
 using Com.Galnobex.LoIntegration.Definitions;
+using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.LoIntegration.Extensions;
 using Com.Galnobex.LoIntegration.Integration;
 using Com.Galnobex.LoIntegration.Interfaces.Pattern;
 using Com.Galnobex.LoIntegration.Interfaces.Web;
-using Com.Galnobex.LoIntegration.Utility;
+using Com.Galnobex.Common.Utility;
 using mshtml;
 
 namespace Com.Galnobex.LoIntegration.Web
