@@ -13,9 +13,7 @@ public class LoggingTests
         LoggerSource.Default.WarningCallerLog(marker);
         GenericLogger.Logger.ErrorCallerLog(marker + "-generic");
 
-        var log = Path.Combine(TestSetup.LocalAppData, "Galnobex", "log", "galnobex-app-log.txt");
-        using var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-        var text = reader.ReadToEnd();
+        var text = TestSetup.LogText();
         Assert.Contains($"WARN\t| {nameof(DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger)}: {marker}", text);
         Assert.Contains($"ERROR\t| {nameof(DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger)}: {marker}-generic", text);
     }

@@ -27,7 +27,8 @@ public sealed partial class StandInServer
 
     /// <summary>
     /// Raised with the push event name ("panic-alert-created", "panic-alert-response-created",
-    /// "panic-alert-responded") and the alert's location id whenever the alerts change.
+    /// "panic-alert-responded", "panic-alert-cancelled") and the alert's location id whenever the
+    /// alerts change.
     /// </summary>
     public event Action<string, string>? AlertsChanged;
 
@@ -65,7 +66,7 @@ public sealed partial class StandInServer
             ["pairingURL"] = $"{app}/pair{token}",
             ["panicButtonNotificationHost"] = host,
             ["panicButtonNotificationKey"] = "stand-in",
-            ["panicButtonNotificationChannel"] = "panic-alerts-" + locationId,
+            ["panicButtonNotificationChannel"] = AlertsChannel(locationId),
             ["panicButtonActivateAlertURL"] = $"{app}/activate-alert{token}",
             ["panicButtonRespondToAlertURL"] = $"{app}/panic-button/response{token}",
             ["panicButtonServerAvailabilityCheckURL"] = $"{app}/availability-check",
@@ -73,6 +74,23 @@ public sealed partial class StandInServer
             ["sentryDSN"] = $"http://stand-in@{host}/1",
             ["sentryEnvironment"] = "stand-in",
         });
+    }
+
+    /// <summary>The push channel of a location's alerts.</summary>
+    private static string AlertsChannel(string locationId) => "panic-alerts-" + locationId;
+
+    /// <summary>Cancels an alert, as a staff member allowed to would in the web app.</summary>
+    public void CancelAlert(string alertId)
+    {
+        Alert? alert;
+        lock (_alertsGate)
+        {
+            alert = _alerts.FirstOrDefault(a => a.Id == alertId);
+            if (alert == null) return;
+            _alerts.Remove(alert);
+        }
+
+        AlertsChanged?.Invoke("panic-alert-cancelled", alert.LocationId);
     }
 
     /// <summary>The active alerts of a location as {"panicAlerts":[...]}.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the Pusher channel service: the channel protocol (version 7) over a WebSocket at
 // /app/{key} (connection established, subscribe, ping/pong), and PublishAsync, which sends an
-// event to every connection subscribed to a channel.
+// event to every connection subscribed to a channel. Whenever a location's alerts change, their
+// current list goes out on that location's channel under the change's event name.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
@@ -23,6 +24,7 @@ public sealed partial class StandInServer
 
     partial void MapPushRoutes(WebApplication app)
     {
+        AlertsChanged += (eventName, locationId) => _ = PublishAsync(AlertsChannel(locationId), eventName, ActiveAlertsJson(locationId));
         app.UseWebSockets();
         app.Map("/app/{key}", async (HttpContext context) =>
         {
