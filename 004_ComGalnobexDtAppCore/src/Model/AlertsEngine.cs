@@ -107,17 +107,17 @@ namespace Com.Galnobex.DtAppCore.Model
                     // A cancel is checked against the alerts manager, which may push the button
                     // back to responding or force-press if an alert is still open for this staff
                     // member.
-                    case Hardware.Definitions.PanicButtonState.Cancelled:
+                    case Hardware.Definitions.PanicButtonState.Connected:
                         ApplyAlertsState();
                         break;
 
                     // With no arguments the tray goes to Ok unless the usability state forces the
                     // notification icon.
-                    case Hardware.Definitions.PanicButtonState.Idle:
+                    case Hardware.Definitions.PanicButtonState.NoHardwareFound:
                         SetTrayState();
                         break;
 
-                    case Hardware.Definitions.PanicButtonState.Pressed:
+                    case Hardware.Definitions.PanicButtonState.Acknowledged:
                         // The tray shows the alert before the server call, so staff see it even if
                         // signalling is slow or fails.
                         SetTrayState(AppTrayState.Alert, AppTrayTooltip.AlertTriggered);
@@ -136,12 +136,12 @@ namespace Com.Galnobex.DtAppCore.Model
 
                     // No server call here: a press from the web page only changes the local tray
                     // state.
-                    case Hardware.Definitions.PanicButtonState.PressedByWebApp:
+                    case Hardware.Definitions.PanicButtonState.AcknowledgedManual:
                         SetTrayState(AppTrayState.Alert, AppTrayTooltip.AlertTriggered);
                         _logger?.WarningCallerLog("PANIC ALERT HAS BEEN TRIGGERED BY THE WEB APP");
                         break;
 
-                    case Hardware.Definitions.PanicButtonState.ResponseInProgress:
+                    case Hardware.Definitions.PanicButtonState.Responding:
                         SetTrayState(AppTrayState.Alert, AppTrayTooltip.AlertResponding);
                         break;
                 }

@@ -85,8 +85,28 @@ namespace Com.Galnobex.Hardware.Management
         /// </summary>
         /// <param name="logger">Logger</param>
         /// <returns>An instance</returns>
+        /// <remarks>With the GALNOBEX_BUTTON_EMULATOR environment variable set to 1, the manager
+        /// runs over the device emulator (<see cref="Emulator"/>) in place of the scanned ports.</remarks>
         // ReSharper disable once ConfusingMethodName
-        public static IPanicButtonStateManager CreateWithScan(IGalnobexLogger? logger) => new PanicButtonStateManager(logger);
+        public static IPanicButtonStateManager CreateWithScan(IGalnobexLogger? logger)
+        {
+            if (Environment.GetEnvironmentVariable("GALNOBEX_BUTTON_EMULATOR") != "1")
+            {
+                return new PanicButtonStateManager(logger);
+            }
+
+            // A scan pings right after it opens a port; here the ping follows the emulated link
+            // coming up.
+            var manager = new PanicButtonStateManager(Emulator = new PanicButtonPortOpsEmulatorV2(), logger);
+            Emulator.Ready += (_, _) => manager.Ping();
+            return manager;
+        }
+
+        /// <summary>
+        /// The device emulator the last manager created with GALNOBEX_BUTTON_EMULATOR=1 runs over;
+        /// its Press() stands for a press of the physical button.
+        /// </summary>
+        public static PanicButtonPortOpsEmulatorV2? Emulator { get; private set; }
 
         /// <summary>
         /// Indicates to the panic button hardware that we are "Responding". This should only

@@ -1,0 +1,112 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Com.Galnobex.Common.Extensions;
+using Com.Galnobex.Common.Json;
+using Com.Galnobex.DtAppCore.Config;
+using Com.Galnobex.DtAppCore.Definitions;
+using Com.Galnobex.DtAppCore.Interfaces.Model;
+using Com.Galnobex.DtAppCore.Model;
+using Com.Galnobex.Hardware.Management;
+using Com.Galnobex.Logging.Pattern;
+
+namespace Galnobex.Tests;
+
+/// <summary>
+/// The engine as the desktop program builds it, against the shared stand-in server. Engines share
+/// the Windows user's config file, so they all live in this one class (run one after another).
+/// </summary>
+public class AlertsEngineTests
+{
+    private static (string, string) Tray(AppTrayState icon, AppTrayTooltip tip) => (icon.GetAttachedDescription(), tip.GetAttachedDescription());
+
+    private static IServerAppPairingInfo? SavedPairing() => new DtAppConfigAccess().GetUserConfigData(Environment.UserName).PairingInfo;
+
+    [Fact]
+    public async Task EngineWalksFromUnpairedThroughAlertsResponsePressAndServerErrorWhileASecondInstanceFindsNoPort()
+    {
+        var server = await TestSetup.Server;
+        Environment.SetEnvironmentVariable("GALNOBEX_BUTTON_EMULATOR", "1");
+        var config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Galnobex", "config", Environment.UserName + ".json");
+        if (File.Exists(config)) File.Delete(config);
+        var tray = new TrayRecorder();
+        var alerts = new ActiveAlertsManager();
+        var states = new ConcurrentQueue<AppUsabilityState>();
+        using var guardian = new SentryAppGuardian();
+        using var engine = new AlertsEngine(alerts, tray, new LabOrderingEngine(), LoggerSource.Default, guardian, new Range(23330, 23339));
+        engine.StateChanged += (_, e) => states.Enqueue(e.NewState);
+        Task<bool> StateIs(AppUsabilityState s) => TestSetup.WaitFor(() => states.LastOrDefault() == s);
+        var port = engine.ListeningOnPort;
+        var local = $"http://localhost:{port}/pairing";
+        using var http = new HttpClient();
+
+        Assert.True(await StateIs(AppUsabilityState.ApplicationUnpaired));
+        Assert.Equal(HttpStatusCode.NoContent, (await http.GetAsync(local)).StatusCode);
+
+        // The web app (another origin) hands the pairing to the desktop app.
+        var annJson = server.IssuePairing("Ann", "Ward 3");
+        var ann = annJson.FromJson<IServerAppPairingInfo>(new JsonConcreteConverter<IServerAppPairingInfo, ServerAppPairingInfo>())!;
+        var preflight = new HttpRequestMessage(HttpMethod.Options, local) { Headers = { { "Origin", "https://web.example" }, { "Access-Control-Request-Method", "POST" } } };
+        Assert.Equal("*", (await http.SendAsync(preflight)).Headers.GetValues("Access-Control-Allow-Origin").Single());
+        (await http.PostAsync(local, new StringContent(annJson))).EnsureSuccessStatusCode();
+        Assert.True(await StateIs(AppUsabilityState.Ok));
+        Assert.Equal(ann.StaffId, SavedPairing()?.StaffId);
+        Assert.Equal(Tray(AppTrayState.Ok, AppTrayTooltip.Standard), tray.Last);
+        Assert.Equal(ann.LocationId, JsonDocument.Parse(await http.GetStringAsync(local)).RootElement.GetProperty("locationId").GetString());
+
+        // Sentry was set up from the pairing's DSN.
+        var marker = Guid.NewGuid().ToString();
+        guardian.Log(marker);
+        Assert.True(await TestSetup.WaitFor(() => server.SentryItems.Any(i => i.Type == "event" && i.Payload.Contains(marker))));
+
+        // Another staff member at the location raises an alert: it arrives on the push channel.
+        Assert.True(await TestSetup.WaitFor(() => TestSetup.LogText().Contains($"Connection to channel {ann.PanicButtonNotificationChannel} successful")));
+        var bob = server.IssuePairing("Bob", "Ward 3").FromJson<IServerAppPairingInfo>(new JsonConcreteConverter<IServerAppPairingInfo, ServerAppPairingInfo>())!;
+        await http.PostAsJsonAsync(bob.PanicButtonActivateAlertUrl, new { windowsUser = "bob-win", locationId = bob.LocationId });
+        Assert.True(await TestSetup.WaitFor(() => tray.Last == Tray(AppTrayState.Alert, AppTrayTooltip.AlertResponseRequired)));
+
+        JsonElement[] ServerAlerts() => [.. JsonDocument.Parse(server.ActiveAlertsJson(ann.LocationId!)).RootElement.GetProperty("panicAlerts").EnumerateArray()];
+        engine.RespondToPanicAlert(true, alerts.FilteredAlertsForDisplay.Single());
+        Assert.True(await TestSetup.WaitFor(() => ServerAlerts().Single().GetProperty("responses").EnumerateArray()
+            .Any(r => r.GetProperty("staffName").GetString() == "Ann" && r.GetProperty("action").GetString() == "responding")));
+
+        // A press of the (emulated) button raises Ann's alert on the server.
+        PanicButtonStateManager.Emulator!.Press();
+        Assert.True(await TestSetup.WaitFor(() => ServerAlerts().Any(a => a.GetProperty("triggeringStaffName").GetString() == "Ann")));
+
+        var disabled = JsonNode.Parse(annJson)!;
+        disabled["panicButtonDisabledReason"] = "Disabled by the practice";
+        (await http.PostAsync(local, new StringContent(disabled.ToJsonString()))).EnsureSuccessStatusCode();
+        Assert.True(await StateIs(AppUsabilityState.AlertsDisabled));
+        Assert.Single(ServerAlerts(), a => a.GetProperty("triggeringStaffName").GetString() == "Ann");
+        Assert.Equal((AppTrayState.Notification.GetAttachedDescription(), "Disabled by the practice"), tray.Last);
+
+        (await http.DeleteAsync(local)).EnsureSuccessStatusCode();
+        Assert.True(await StateIs(AppUsabilityState.ApplicationUnpaired));
+        Assert.Null(SavedPairing());
+
+        // A 500 on the active alerts (an expired login on the server) clears the pairing again.
+        try
+        {
+            server.ActiveAlertsStatus = HttpStatusCode.InternalServerError;
+            (await http.PostAsync(local, new StringContent(annJson))).EnsureSuccessStatusCode();
+            Assert.True(await TestSetup.WaitFor(() => tray.Last == Tray(AppTrayState.Notification, AppTrayTooltip.AlertsUnavailableLogin)));
+            Assert.Null(SavedPairing());
+        }
+        finally
+        {
+            server.ActiveAlertsStatus = null;
+        }
+
+        // A second instance: the only port of its range not excluded is the first one's.
+        var secondTray = new TrayRecorder();
+        var secondStates = new ConcurrentQueue<AppUsabilityState>();
+        using var second = new AlertsEngine(new ActiveAlertsManager(), secondTray, new LabOrderingEngine(), LoggerSource.Default, null, new Range(port, port + 1), port + 1);
+        second.StateChanged += (_, e) => secondStates.Enqueue(e.NewState);
+        Assert.Equal((-1, "Unable to communicate with the server - no ports available"), (second.ListeningOnPort, secondTray.Balloons.Single()));
+        Assert.True(await TestSetup.WaitFor(() => secondStates.LastOrDefault() == AppUsabilityState.LocalServerUnavailable));
+        Assert.Equal(Tray(AppTrayState.Notification, AppTrayTooltip.NoPortsAvailable), secondTray.Last);
+    }
+}
