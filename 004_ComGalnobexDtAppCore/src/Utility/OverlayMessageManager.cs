@@ -100,7 +100,7 @@ namespace Com.Galnobex.DtAppCore.Utility
                 {
                     // The flag is set only after every screen's overlay has been created; an
                     // update arriving during that await takes the create path again.
-                    await ShowAsync(MessageBoxOption.Confirm, messages);
+                    await ShowAsync(MessageBoxOption.Normal, messages);
                     _alertsShowing = true;
                 }
             });
@@ -221,8 +221,9 @@ namespace Com.Galnobex.DtAppCore.Utility
         {
             OverlayWindowButtonClicked.TryFire(this, e);
             // The click is forwarded to listeners before the message is removed, so handlers still
-            // see it while it is on screen.
-            CloseIndividualMessage(e.Message);
+            // see it while it is on screen; it is removed only when a handler asks for it.
+            if (e.ClickAction == OverlayWindowClickAction.CloseMessage)
+                CloseIndividualMessage(e.Message);
         }
 
         private void OnTicker(object? sender, EventArgs e)
@@ -233,7 +234,7 @@ namespace Com.Galnobex.DtAppCore.Utility
             {
                 //If not counting down, will initialise the countdown
                 if (!m.InCountdown)
-                    m.SetButtons(MessageButton.DismissNow);
+                    m.SetButtons(MessageButton.DismissNow, MessageButton.None);
 
                 //If it's come to the end of the countdown - close it, else just ignore until next click
                 if (!m.MoveToNextCountdownValue("This panic alert has been cancelled and will dismiss in {0} second{1}."))

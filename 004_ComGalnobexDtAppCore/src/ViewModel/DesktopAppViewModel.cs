@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using Com.Galnobex.Appcore.Controls;
 using Com.Galnobex.Common.Definitions;
 using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.Common.Interfaces.Pattern;
@@ -15,6 +14,7 @@ using Com.Galnobex.DtAppCore.Model;
 using Com.Galnobex.DtAppCore.Utility;
 using Com.Galnobex.Logging.Definitions;
 using Com.Galnobex.Logging.Interfaces.Pattern;
+using Com.Galnobex.Logging.Pattern;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
@@ -35,6 +35,10 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
 
    public DesktopAppViewModel(IAppOperations appOps, IGalnobexLogger? logger = null)
    {
+      // The same alerts manager feeds the engine and the overlays.
+      _alertsManager        = new ActiveAlertsManager();
+      _loEngine             = new LabOrderingEngine();
+      _appGuardian          = new SentryAppGuardian();
       _engine               = new AlertsEngine(_alertsManager, appOps, _loEngine, logger, _appGuardian, new Range(23330, 23339));
 
       _engine.StateChanged += (_, a) => ShowInformationMessage(a.NewState, a.OldState);
@@ -53,11 +57,11 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
          // The multi-message example shows six messages at once in Monitor mode. Any other choice
          // shows the single selected message in Basic mode.
          if (ActiveMessage == AppMessages.MultiMessageExample)
-            await _msgManager.ShowAsync(MessageBoxOption.Monitor, AppMessages.PanicAlertsUnpairButton, AppMessages.PanicAlertsPairingIssueLogin,
+            await _msgManager.ShowAsync(MessageBoxOption.FullScreenWarning, AppMessages.PanicAlertsUnpairButton, AppMessages.PanicAlertsPairingIssueLogin,
                                         AppMessages.PanicAlertsButtonUnpaired, AppMessages.PanicAlertsPairingIssueUnplug, AppMessages.PanicAlertsConnectionRestored,
                                         AppMessages.PanicAlertsButtonPaired);
          else
-            await _msgManager.ShowAsync(MessageBoxOption.Basic, ActiveMessage);
+            await _msgManager.ShowAsync(MessageBoxOption.Normal, ActiveMessage);
       });
       CloseApplicationCommand = new RelayCommand(appOps.ForceExit);
       ResetLocalDataCommand   = new RelayCommand(() => _engine.ClearLocalUserData());
@@ -65,7 +69,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
       BrowserCommand = new RelayCommand(() => 
          _loEngine.Run(new LaunchLegacyAppInfo() { LaunchUrl = "https://webapp-tests.example/legacy-web-app-tests/"}));
       // This is for testing purposes
-      SendTestReportCommand = new RelayCommand(() => _appGuardian?.Log("Test report from Galnobex Desktop Application", LoggerLevel.Critical));
+      SendTestReportCommand = new RelayCommand(() => _appGuardian?.Log("Test report from Galnobex Desktop Application", LoggerLevel.Fatal));
       // After 3000 ms the engine is marked available before the usability check runs, so the first
       // check sees the engine as available.
       UiContext.Instance.CallAfter(
@@ -79,13 +83,14 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
    
    /// <summary>
    /// Clicks on any message arrive here; Message.Id is reduced to an integer and the button Id
-   /// decides what happens.
+   /// decides what happens. A panic alert message carries the alert's own id (e.g. "e5b1..."),
+   /// so it is not reduced and always takes the alert path.
    /// </summary>
    private async void MsgManagerOnOverlayWindowButtonClicked(object? sender, OverlayWindowButtonClickedEventArgs e)
    {
       var msg   = e.Message;
       var p     = e.Message.Tag as IPanicAlert;
-      var id    = msg.Id.ExtractInteger();
+      var id    = p == null ? msg.Id.ExtractInteger() : 0;
       var btnId = e.Button.Id;
 
       switch (id)
@@ -106,7 +111,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
          case 9:
             if (btnId == 100)
             {
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsUnpairButton);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsUnpairButton);
                return;
             }
 
@@ -145,28 +150,28 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
          switch (newState)
          {
             case AppUsabilityState.LocalServerUnavailable:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsConfigurationIssue);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsConfigurationIssue);
                break;
             case AppUsabilityState.PushChannelDown:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsConnectionIssue);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsConnectionIssue);
                break;
             case AppUsabilityState.RemoteServerUnavailable:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsConnectionIssue);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsConnectionIssue);
                break;
             case AppUsabilityState.ButtonUnpaired:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsPairingIssueLogin);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsPairingIssueLogin);
                break;
             case AppUsabilityState.ApplicationUnpaired:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsConfigurationIssue);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsConfigurationIssue);
                break;
             case AppUsabilityState.ButtonUnavailable:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsPairingIssue);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsPairingIssue);
                break;
             case AppUsabilityState.Ok:
                // Returning to Ok from a lost connection shows "connection restored". Any other
                // earlier problem state just closes all messages. Ok to Ok shows nothing.
                if (oldState is AppUsabilityState.RemoteServerUnavailable or AppUsabilityState.PushChannelDown)
-                  await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsConnectionRestored);
+                  await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsConnectionRestored);
                else if (oldState != AppUsabilityState.Ok)
                   _msgManager.CloseAll();
 
@@ -185,10 +190,10 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
          switch (n)
          {
             case AlertsEngineNotification.ButtonUnpaired:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsButtonUnpaired);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsButtonUnpaired);
                break;
             case AlertsEngineNotification.ButtonPaired:
-               await _msgManager.ShowAsync(MessageBoxOption.Basic, AppMessages.PanicAlertsButtonPaired);
+               await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsButtonPaired);
                break;
          }
       });

@@ -106,7 +106,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
       
       // Monitor mode covers the whole physical screen with the captured background, so the content
       // size is ignored.
-      if (_mbOption == MessageBoxOption.Monitor)
+      if (_mbOption == MessageBoxOption.FullScreenWarning)
       {
          WindowReference?.Ready();
          WindowReference?.AppWindow.MoveAndResize(Screen.PhysicalBounds);
@@ -132,7 +132,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
 
       return _mbOption switch
       {
-         MessageBoxOption.Monitor => GenerateBackgroundAsync(),
+         MessageBoxOption.FullScreenWarning => GenerateBackgroundAsync(),
          _                        => base.InitialiseAsync(state)
       };
    }

@@ -6,7 +6,7 @@ using Com.Galnobex.Common.Definitions;
 /// <summary>
 /// Main window view model exposing pause state and the commands for the main window.
 /// </summary>
-public interface IDesktopAppViewModel : IGalnobexViewModelBase
+public interface IDesktopAppViewModel : IGalnobexViewModelBase, IDisposable
 {
     MessageBoxParameters[] AvailableMessages { get; }
 

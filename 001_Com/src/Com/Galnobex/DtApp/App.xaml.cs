@@ -59,7 +59,7 @@ namespace Com.Galnobex.DtApp
         {
             switch (state)
             {
-                case WindowsSessionState.SessionLock:
+                case WindowsSessionState.Lock:
                 case WindowsSessionState.ConsoleDisconnect:
                     // A lock or disconnect in another session pauses work. The same event for this
                     // session clears the pause after 500 ms.
@@ -70,10 +70,10 @@ namespace Com.Galnobex.DtApp
                     }
                     UiContext.Instance.CallAfter(500, () => _localVm.IsPaused = false);
                     break;
-                case WindowsSessionState.SessionUnlock:
-                case WindowsSessionState.ConsoleReconnect:
+                case WindowsSessionState.Unlock:
+                case WindowsSessionState.ConsoleConnect:
                 // Unlock, reconnect and remote control leave the pause state as it is.
-                case WindowsSessionState.SessionRemoteControl:
+                case WindowsSessionState.RemoteControl:
                     break;
             }
             // Base handling runs for every state, after the pause state is updated.
@@ -86,9 +86,9 @@ namespace Com.Galnobex.DtApp
 
         protected override string CompanyName => "Galnobex";
 
-        protected override ApplicationFeatures Features => ApplicationFeatures.GalnobexLogo
-                                                   | ApplicationFeatures.AppMutex
-                                                   | ApplicationFeatures.SessionTerminationHandler;
+        protected override ApplicationFeatures Features => ApplicationFeatures.TraySupport
+                                                   | ApplicationFeatures.SingleUsePerSession
+                                                   | ApplicationFeatures.MessageHook;
 
         protected override string IconAssetPath => "Com.Galnobex.DtApp.Assets.Icons.galnobex.ico";
     }

@@ -94,6 +94,12 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 
 		// Set up the static object for UI context
 		UiContext.Instance.Init(MainWindow);
+
+		// The tray starts with the application's icon; the view model changes it from here on
+		if (Features.IsSet(ApplicationFeatures.TraySupport))
+		{
+			ChangeNotificationIcon(IconAssetPath, ApplicationTitle);
+		}
 		
 		// Repeat as requested by derived classes
 		var vm = _vm = OnRequestMainViewModel();
@@ -240,7 +246,7 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 				switch ((WndMsg)msgPart)
 				{
 					// Show event menu (we should show our quit menu)
-					case WndMsg.ContextMenu:
+					case WndMsg.WM_CONTEXTMENU:
 						GenericLogger.Logger.InfoCallerLog("NI: Request for Context Menu");
 						// The view model decides what the tray menu shows; a null view model
 						// ignores the request.
@@ -248,7 +254,7 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 						break;
 
 					// The icon was double-clicked, if we are in-vis just show, no restore required
-					case WndMsg.LeftButtonDoubleClick:
+					case WndMsg.WM_LBUTTONDBLCLK:
 						// In hidden mode the window has no content, so it is not restored.
 						if (!_hiddenMode && MainWindow != null)
 						{

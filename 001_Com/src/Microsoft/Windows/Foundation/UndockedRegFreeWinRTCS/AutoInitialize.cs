@@ -1,7 +1,7 @@
 namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS;
 
 using System;
-using System.Runtime.CompilerServices;
+using global::System.Runtime.CompilerServices;
 
 internal class AutoInitialize
 {
