@@ -68,7 +68,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <param name="state">The state that will distinguish the cause of the action (as the state) - needed as multiple parties can invoke the ResettableExec and we need to know the caller/source</param>
 		public void Trigger(Action<T> action, T state)
 		{
-			// A zero timeout makes every trigger a no-op, since no dispatcher timer can exist.
+			// Without a dispatcher timer, a zero timeout makes every trigger a no-op.
 			if (_timeout == 0 && _timer == null)
 				return;
 			
