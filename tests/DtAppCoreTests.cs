@@ -165,7 +165,7 @@ public class DtAppCoreTests
     [Fact]
     public async Task RemoteServiceRaisesListsAndAnswersAlertsOnTheServer()
     {
-        for (var i = 0; i < 100 && !NetworkHelper.Instance.IsConnected; i++) await Task.Delay(100);
+        await TestSetup.WaitFor(() => NetworkHelper.Instance.IsConnected);
         await using var server = await StandInServer.StartAsync();
         var ann = new Pairing(server.IssuePairing("Ann", "Room 1"));
         var bob = new Pairing(server.IssuePairing("Bob", "Room 1"));
