@@ -6,7 +6,9 @@ using System.Text.Json.Nodes;
 using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.Common.Json;
 using Com.Galnobex.DtAppCore.Config;
+using Com.Galnobex.Common.Web;
 using Com.Galnobex.DtAppCore.Definitions;
+using Com.Galnobex.DtAppCore.Interfaces.Config;
 using Com.Galnobex.DtAppCore.Interfaces.Model;
 using Com.Galnobex.DtAppCore.Model;
 using Com.Galnobex.Hardware.Management;
@@ -22,39 +24,41 @@ public class AlertsEngineTests
 {
     private static (string, string) Tray(AppTrayState icon, AppTrayTooltip tip) => (icon.GetAttachedDescription(), tip.GetAttachedDescription());
 
-    private static IServerAppPairingInfo? SavedPairing() => new DtAppConfigAccess().GetUserConfigData(Environment.UserName).PairingInfo;
+    private static IUserConfigData Saved() => new DtAppConfigAccess().GetUserConfigData(Environment.UserName);
 
     [Fact]
-    public async Task EngineWalksFromUnpairedThroughAlertsResponsePressAndServerErrorWhileASecondInstanceFindsNoPort()
+    public async Task EngineWalksFromASavedPairingThroughButtonPairingAlertsResponsePressUnpairingAndServerErrorWhileASecondInstanceFindsNoPort()
     {
         var server = await TestSetup.Server;
+        await TestSetup.WaitFor(() => NetworkHelper.Instance.IsConnected);
         Environment.SetEnvironmentVariable("GALNOBEX_BUTTON_EMULATOR", "1");
-        var config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Galnobex", "config", Environment.UserName + ".json");
-        if (File.Exists(config)) File.Delete(config);
+        // Ann's app was paired on an earlier run; her button comes up once the engine starts.
+        var annJson = server.IssuePairing("Ann", "Ward 3");
+        var ann = annJson.FromJson<IServerAppPairingInfo>(new JsonConcreteConverter<IServerAppPairingInfo, ServerAppPairingInfo>())!;
+        new DtAppConfigAccess().SavePairingInfo(Environment.UserName, ann, null);
         var tray = new TrayRecorder();
         var alerts = new ActiveAlertsManager();
         var states = new ConcurrentQueue<AppUsabilityState>();
+        var notifications = new ConcurrentQueue<AlertsEngineNotification>();
         using var guardian = new SentryAppGuardian();
         using var engine = new AlertsEngine(alerts, tray, new LabOrderingEngine(), LoggerSource.Default, guardian, new Range(23330, 23339));
         engine.StateChanged += (_, e) => states.Enqueue(e.NewState);
+        engine.Notification += (_, e) => notifications.Enqueue(e.Notification);
         Task<bool> StateIs(AppUsabilityState s) => TestSetup.WaitFor(() => states.LastOrDefault() == s);
         var port = engine.ListeningOnPort;
         var local = $"http://localhost:{port}/pairing";
         using var http = new HttpClient();
 
-        Assert.True(await StateIs(AppUsabilityState.ApplicationUnpaired));
-        Assert.Equal(HttpStatusCode.NoContent, (await http.GetAsync(local)).StatusCode);
-
-        // The web app (another origin) hands the pairing to the desktop app.
-        var annJson = server.IssuePairing("Ann", "Ward 3");
-        var ann = annJson.FromJson<IServerAppPairingInfo>(new JsonConcreteConverter<IServerAppPairingInfo, ServerAppPairingInfo>())!;
-        var preflight = new HttpRequestMessage(HttpMethod.Options, local) { Headers = { { "Origin", "https://web.example" }, { "Access-Control-Request-Method", "POST" } } };
-        Assert.Equal("*", (await http.SendAsync(preflight)).Headers.GetValues("Access-Control-Allow-Origin").Single());
-        (await http.PostAsync(local, new StringContent(annJson))).EnsureSuccessStatusCode();
         Assert.True(await StateIs(AppUsabilityState.Ok));
-        Assert.Equal(ann.StaffId, SavedPairing()?.StaffId);
-        Assert.Equal(Tray(AppTrayState.Ok, AppTrayTooltip.Standard), tray.Last);
-        Assert.Equal(ann.LocationId, JsonDocument.Parse(await http.GetStringAsync(local)).RootElement.GetProperty("locationId").GetString());
+
+        // The button paired as it came up: the server, the config and the web app's GET /pairing hold its id.
+        var buttonId = PanicButtonStateManager.Emulator!.Identifier;
+        Assert.True(await TestSetup.WaitFor(() => Saved().LastPairedButton == buttonId));
+        Assert.Equal([buttonId], server.Pairings[ann.StaffId!].PanicButtonIdentifiers);
+        var pairing = JsonDocument.Parse(await http.GetStringAsync(local)).RootElement;
+        Assert.Equal((ann.LocationId, buttonId), (pairing.GetProperty("locationId").GetString(), pairing.GetProperty("panicButtonIdentifiers")[0].GetString()));
+        await engine.ClearButtonPairingAsync();
+        Assert.Equal((AlertsEngineNotification.ButtonUnpaired, null), (notifications.Last(), Saved().LastPairedButton));
 
         // Sentry was set up from the pairing's DSN.
         var marker = Guid.NewGuid().ToString();
@@ -85,15 +89,19 @@ public class AlertsEngineTests
 
         (await http.DeleteAsync(local)).EnsureSuccessStatusCode();
         Assert.True(await StateIs(AppUsabilityState.ApplicationUnpaired));
-        Assert.Null(SavedPairing());
+        Assert.Null(Saved().PairingInfo);
+        Assert.Equal(HttpStatusCode.NoContent, (await http.GetAsync(local)).StatusCode);
 
         // A 500 on the active alerts (an expired login on the server) clears the pairing again.
         try
         {
             server.ActiveAlertsStatus = HttpStatusCode.InternalServerError;
+            // The web app (another origin) hands the pairing to the desktop app.
+            var preflight = new HttpRequestMessage(HttpMethod.Options, local) { Headers = { { "Origin", "https://web.example" }, { "Access-Control-Request-Method", "POST" } } };
+            Assert.Equal("*", (await http.SendAsync(preflight)).Headers.GetValues("Access-Control-Allow-Origin").Single());
             (await http.PostAsync(local, new StringContent(annJson))).EnsureSuccessStatusCode();
             Assert.True(await TestSetup.WaitFor(() => tray.Last == Tray(AppTrayState.Notification, AppTrayTooltip.AlertsUnavailableLogin)));
-            Assert.Null(SavedPairing());
+            Assert.Null(Saved().PairingInfo);
         }
         finally
         {

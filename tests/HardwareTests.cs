@@ -42,11 +42,13 @@ public sealed class HardwareTests : IDisposable
     [Fact]
     public async Task PressIsAcknowledgedReplayedAfterReadyAndCommandsSetTheirStates()
     {
-        Assert.True(_manager.IsAvailable);
+        Assert.False(_manager.IsAvailable);
 
-        // The emulator raises the press once its ping link is up, just after it reports ready.
+        // The emulator raises the press once its ping link is up, just after it reports ready,
+        // which makes the manager available.
         _button.Press();
         await Until(() => _states.Count == 1);
+        Assert.True(_manager.IsAvailable);
         _manager.Ping();
         _manager.Ping();
         Assert.True(_manager.Responding());
@@ -76,8 +78,9 @@ public sealed class HardwareTests : IDisposable
     }
 
     [Fact]
-    public void PortErrorRemovesTheConnectionAndClearsAvailability()
+    public async Task PortErrorRemovesTheConnectionAndClearsAvailability()
     {
+        await Until(() => _manager.IsAvailable);
         var changes = 0;
         _manager.IsAvailableChanged += (_, _) => changes++;
 

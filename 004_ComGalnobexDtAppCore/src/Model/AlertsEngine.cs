@@ -96,6 +96,12 @@ namespace Com.Galnobex.DtAppCore.Model
             _rServer = new GalnobexRemoteApiService(this, logger);
             _configAccess = new DtAppConfigAccess(logger);
 
+            // App config & remote server data.
+            _activeWinUser = AppManager.UserName;
+            // The user config is loaded before the button starts, whose pairing reads it, and
+            // before the first config report, which reads its pairing info.
+            _userCfgData = _configAccess.GetUserConfigData(_activeWinUser);
+
             // Panic Button Initialisation.
             _panicButtonState = PanicButtonStateManager.CreateWithScan(_logger);
             // The handler is async void, so an exception from SignalAlertAsync is not seen by the
@@ -166,12 +172,6 @@ namespace Com.Galnobex.DtAppCore.Model
             // Every alert on the push channel goes through the same path as a server sync,
             // including the staff id check.
             _pushService.AlertReceived += (_, args) => ActOnAlertsUpdate(args.ActiveAlerts);
-
-            // App config & remote server data.
-            _activeWinUser = AppManager.UserName;
-            // The user config is loaded before the first config report, which reads its pairing
-            // info.
-            _userCfgData = _configAccess.GetUserConfigData(_activeWinUser);
 
             _rServer.IsLiveChanged += (_, _) => TriggerUsabilityCheck();
 

@@ -45,6 +45,8 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
 
     public PanicButtonPortOpsEmulatorV2()
     {
+        // Stands for the device instance ID a real connection is given.
+        Identifier = $"{nameof(PanicButtonPortOpsEmulatorV2)}\\{Guid.NewGuid():N}";
         _dt = new RestrictedRepeatTimer(100, ProcessingLoop, false);
         // Queues a "p" every 1.5 s, which keeps the emulated link connected without any caller.
         _pingLoop = new RestrictedRepeatTimer(1500, () => { _msgQueue.Enqueue("p"); }, true);

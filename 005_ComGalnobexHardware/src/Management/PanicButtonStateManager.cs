@@ -62,7 +62,6 @@ namespace Com.Galnobex.Hardware.Management
             _ops.Add(HookPort(ops));
 
             _logger = logger;
-            CheckIsAvailable();
         }
 
         /// <summary>
