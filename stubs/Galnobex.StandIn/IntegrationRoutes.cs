@@ -32,9 +32,9 @@ public sealed partial class StandInServer
 
         app.MapGet("/integration/callbacks", () => _integrationCallbacks.ToArray());
 
-        // The browser posts its JSON as text/plain, so the body is read as it comes.
         app.MapPost("/integration/callback", async (HttpRequest request) =>
         {
+            if (!request.HasJsonContentType()) return Results.StatusCode(StatusCodes.Status415UnsupportedMediaType);
             JsonElement body;
             try
             {

@@ -4,6 +4,7 @@
 // Each area maps its own routes in its own file (partial methods below).
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Galnobex.StandIn;
@@ -32,6 +33,9 @@ public sealed partial class StandInServer : IAsyncDisposable
         await app.StartAsync();
         return server;
     }
+
+    /// <summary>Completes when the host stops, as on Ctrl+C or SIGTERM.</summary>
+    public Task WaitForShutdownAsync() => _app.WaitForShutdownAsync();
 
     /// <summary>The Galnobex REST calls: pairing, alerts, responses and availability.</summary>
     partial void MapAlertRoutes(WebApplication app);

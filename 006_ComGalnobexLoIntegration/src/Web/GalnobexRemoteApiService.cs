@@ -79,7 +79,7 @@ namespace Com.Galnobex.LoIntegration.Web
 
 			// t.Result is read inside ContinueWith, so a faulted call rethrows here and the
 			// returned task faults rather than yielding null.
-			return CallMethodDirectAsync(nameof(CallbackFromLegacyRequestAsync), url, HttpMethod.Post, jsonBody: content).ContinueWith(t => ReportResponse(t.Result));
+			return CallMethodDirectAsync(nameof(CallbackFromLegacyRequestAsync), url, HttpMethod.Post, jsonBody: content, contentType: ContentType.Json).ContinueWith(t => ReportResponse(t.Result));
 		}
 
 		public Task CallbackWithCloseAsync(string url)
@@ -90,7 +90,7 @@ namespace Com.Galnobex.LoIntegration.Web
 
 			var content = new LegacyCallbackClosePayload(url).ToJson();
 
-			return CallMethodDirectAsync(nameof(CallbackWithCloseAsync), url, HttpMethod.Post, jsonBody: content).ContinueWith(t => ReportResponse(t.Result));
+			return CallMethodDirectAsync(nameof(CallbackWithCloseAsync), url, HttpMethod.Post, jsonBody: content, contentType: ContentType.Json).ContinueWith(t => ReportResponse(t.Result));
 		}
 
 		/// <summary>
