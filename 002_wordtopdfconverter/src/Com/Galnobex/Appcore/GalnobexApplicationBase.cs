@@ -155,8 +155,12 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 				// Switch off session notification hook
 				WndProcInterop.RegisterForSessionChanges(MainWindow, false);
 				
-				// Allow single use operations to cease and tidy up sharing started by this instance
-				AppManager.ShutdownCleanup();
+				// Allow single use operations to cease and tidy up sharing started by this instance,
+				// once the application really exits (a hide to the tray keeps the instance)
+				if (AppManager.Exiting)
+				{
+					AppManager.ShutdownCleanup();
+				}
 			};
 
 			// When being shown for general user need to restore the icon, click balloon so wnd proc can't handle it
@@ -277,8 +281,8 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 	public void ChangeNotificationIcon(string assetPath, string tip)
 	{
 		// MainWindow is only set once OnLaunched has run, so calling this earlier dereferences
-		// null.
-		ShellInterop.SetNotificationIcon(MainWindow!, _iconCache.Load(assetPath), tip);
+		// null. The engine calls from timer, port and server threads; the window is read on its own.
+		UiContext.Instance.Call(() => ShellInterop.SetNotificationIcon(MainWindow!, _iconCache.Load(assetPath), tip));
 	}
 
 	/// <summary>
@@ -287,8 +291,8 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 	/// <param name="message">Message to display in balloon</param>
 	public void ShowNotificationBalloon(string message, Icon? icon = null)
 	{
-		// Same precondition as ChangeNotificationIcon; a null icon is passed through unchanged.
-		ShellInterop.CreateNotificationBalloon(MainWindow!, message, icon);
+		// Same precondition and thread as ChangeNotificationIcon; a null icon is passed through unchanged.
+		UiContext.Instance.Call(() => ShellInterop.CreateNotificationBalloon(MainWindow!, message, icon));
 	}
 
 	/// <summary>
