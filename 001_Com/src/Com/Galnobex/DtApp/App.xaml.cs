@@ -61,18 +61,22 @@ namespace Com.Galnobex.DtApp
             {
                 case WindowsSessionState.Lock:
                 case WindowsSessionState.ConsoleDisconnect:
-                    // A lock or disconnect in another session pauses work. The same event for this
-                    // session clears the pause after 500 ms.
-                    if (sessionId != _sessionId)
+                    // A lock or disconnect of this session pauses work; other sessions' events are
+                    // ignored.
+                    if (sessionId == _sessionId)
                     {
                         _localVm.IsPaused = true;
-                        break;
                     }
-                    UiContext.Instance.CallAfter(500, () => _localVm.IsPaused = false);
                     break;
                 case WindowsSessionState.Unlock:
                 case WindowsSessionState.ConsoleConnect:
-                // Unlock, reconnect and remote control leave the pause state as it is.
+                    // An unlock or reconnect of this session clears the pause after 500 ms.
+                    if (sessionId == _sessionId)
+                    {
+                        UiContext.Instance.CallAfter(500, () => _localVm.IsPaused = false);
+                    }
+                    break;
+                // Remote control leaves the pause state as it is.
                 case WindowsSessionState.RemoteControl:
                     break;
             }

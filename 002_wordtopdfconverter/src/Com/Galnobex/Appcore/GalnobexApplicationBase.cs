@@ -150,15 +150,12 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 						AppManager.Exiting = true;
 						dispose.Dispose();
 					}
-				}
-				
-				// Switch off session notification hook
-				WndProcInterop.RegisterForSessionChanges(MainWindow, false);
-				
-				// Allow single use operations to cease and tidy up sharing started by this instance,
-				// once the application really exits (a hide to the tray keeps the instance)
-				if (AppManager.Exiting)
-				{
+					
+					// Switch off session notification hook, only on a real exit (a hide to the tray
+					// keeps the window, its session events and the instance)
+					WndProcInterop.RegisterForSessionChanges(MainWindow, false);
+					
+					// Allow single use operations to cease and tidy up sharing started by this instance
 					AppManager.ShutdownCleanup();
 				}
 			};
