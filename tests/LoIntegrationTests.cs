@@ -1,9 +1,11 @@
 using System.Diagnostics;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Com.Galnobex.LoIntegration.Arguments;
 using Com.Galnobex.LoIntegration.Definitions;
 using Com.Galnobex.LoIntegration.Extensions;
+using Com.Galnobex.LoIntegration.Threading;
 using Com.Galnobex.LoIntegration.Web;
 using Galnobex.StandIn;
 
@@ -96,5 +98,27 @@ public sealed class LoIntegrationTests : IAsyncLifetime
         await api.CallbackWithCloseAsync(CallbackUrl);
 
         Assert.Equal([new StandInServer.IntegrationCallback("closed", CallbackUrl, null)], await ReportsAsync());
+    }
+
+    [Fact]
+    public async Task ARepeatTimerWhoseCallbackThrowsOnceKeepsTickingAndTheProcessLives()
+    {
+        int ticks = 0;
+        using var timer = new RestrictedRepeatTimer(20, () =>
+        {
+            if (Interlocked.Increment(ref ticks) == 1)
+                throw new InvalidOperationException("first tick fails");
+        });
+
+        Assert.True(await TestSetup.WaitFor(() => Volatile.Read(ref ticks) >= 3));
+    }
+
+    [Fact]
+    public void TheInjectedFunctionsNameIsFoundWhenItsBodyOnTheSameLineCallsAnotherFunction()
+    {
+        var regex = (Regex)typeof(WebPageLoader).GetField("ExtractFnNameRegex", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+
+        Assert.Equal("testFunction", regex.Match(Script).Value);
+        Assert.Equal("report", regex.Match("function report() { window.external.Callback(getOrder()); }").Value);
     }
 }

@@ -131,6 +131,8 @@ namespace Com.Galnobex.LoIntegration.Pattern
                 var trace = innerException == null ? e.StackTrace : innerException.StackTrace;
                 s = $"{s}\n{trace}";
             }
+            if (formatString.HasValue())
+                s = $"{(prms.Length > 0 ? string.Format(formatString, prms) : formatString)}\n{s}";
 
             var str = ConstructFullLog(s);
             SendToDisplay(LoggerLevel.Exception, str);
@@ -277,7 +279,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
         {
             var st = Stopwatch.StartNew();
             action();
-            var elapsedMs = st.ElapsedTicks / 1e4;
+            var elapsedMs = st.Elapsed.Ticks / 1e4;
             InfoCallerLog($"{logString} took {elapsedMs:F4}ms", caller);
         }
 
@@ -314,7 +316,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
             // full history.
             var displays = DisplayLogs;
             if (displays != null)
-                displays.Aggregate(sb, (store, next) => store.AppendLine(next.ToString()));
+                lock (_allLogs) displays.Aggregate(sb, (store, next) => store.AppendLine(next.ToString()));
             return sb.ToString();
         }
 
@@ -322,8 +324,11 @@ namespace Com.Galnobex.LoIntegration.Pattern
         {
             // The full history goes too, so clearing the filter afterwards cannot restore these
             // entries.
-            _allLogs.Clear();
-            _displayLogs.Clear();
+            lock (_allLogs)
+            {
+                _allLogs.Clear();
+                _displayLogs.Clear();
+            }
             Notify(nameof(DisplayLogsCount));
         }
 
@@ -363,7 +368,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
                 // Snapshot of this batch; it is narrowed by the filter below without touching the
                 // history.
                 var lgs = newLogs.ToArray();
-                ActionExtensions.SafeCall(() =>
+                lock (_allLogs) ActionExtensions.SafeCall(() =>
                 {
                     _allLogs.AddRange(lgs);
                     // E.g. 50000 held and a batch of 30 added gives 30 oldest entries removed.
@@ -397,14 +402,15 @@ namespace Com.Galnobex.LoIntegration.Pattern
             {
                 if (!_displayLogsFilter.HasValue())
                 {
-                    ActionExtensions.SafeCall(() => AddRange(_allLogs.ToArray(), true), false, false);
+                    lock (_allLogs) ActionExtensions.SafeCall(() => AddRange(_allLogs.ToArray(), true), false, false);
                 }
                 else
                 {
                     var lcFilter = _displayLogsFilter.ToLower();
-                    var ufLogsCopy = _allLogs.ToArray();
+                    IGalnobexLog[] ufLogsCopy;
+                    lock (_allLogs) ufLogsCopy = _allLogs.ToArray();
                     var filteredItems = await Task.Run(() => ufLogsCopy.Where(log => DoesLogPassFilter(lcFilter, log)).ToArray());
-                    ActionExtensions.SafeCall(() => AddRange(filteredItems, true), false, false);
+                    lock (_allLogs) ActionExtensions.SafeCall(() => AddRange(filteredItems, true), false, false);
                 }
             });
         }

@@ -70,19 +70,25 @@ namespace Com.Galnobex.LoIntegration.Threading
 
 			if (_timeoutToApply > 0)
 			{
-				_timer.Interval = _timeoutToApply;
+				_timer?.Interval = _timeoutToApply;
 				_timeoutToApply = 0;
 			}
 
 			// The synchronous callback wins when set; only one of the two is ever assigned by the
 			// public constructors.
-			if (_callback != null)
-				_callback();
-			else if (_taskCallback != null)
-				await _taskCallback();
+			try
+			{
+				if (_callback != null)
+					_callback();
+				else if (_taskCallback != null)
+					await _taskCallback();
+			}
+			catch (Exception x)
+			{
+				// Caught so that later ticks still run and async void does not rethrow it on the pool.
+				GenericLogger.Logger.ExceptionCallerLog(x, "Exception in timer callback");
+			}
 
-			// Not reached if the callback throws, leaving every later tick skipped; in async void
-			// an exception is also rethrown on the pool.
 			Interlocked.Exchange(ref _monitor, 0);
 		}
 

@@ -49,7 +49,7 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 		/// Same pattern as the loader uses, so ExtractedFunctionName shows the name InjectScript
 		/// will invoke.
 		/// </summary>
-		private static readonly Regex ExtractFnNameRegex = new Regex(@"(?<=function ).+(?=\(\))");
+		private static readonly Regex ExtractFnNameRegex = new Regex(@"(?<=function )[^(]+(?=\(\))");
 
 		/// <summary>
 		/// Snapshot of one queued event: the encoded callback value (null for plain page loads),
@@ -129,8 +129,9 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 			}
 			catch (Exception x)
 			{
-				// Any exception during setup is passed here instead of propagating, which can
+				// Any exception during setup is logged here instead of propagating, which can
 				// leave commands, loader or timer unset.
+				_logger?.ExceptionCallerLog(x, "Caught exception on startup");
 				ShowDebugMessage(x.Message, "Caught exception on startup");
 			}
 		}
@@ -214,11 +215,10 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 			_logger?.InfoCallerLog($"Calling back to: {_callbackUrl} with Closed state");
 			return _api.CallbackWithCloseAsync(_callbackUrl).ContinueWith(t =>
 			{
-				// ContinueWith runs on a pool thread by default, and Close on a WPF window from
-				// that thread can throw because the window belongs to the UI thread. The
+				// Runs on the calling (UI) thread's context, which owns the window. The
 				// continuation also runs if the callback call failed.
 				Application.Current?.MainWindow?.Close();
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 		
 		/// <summary>
@@ -241,7 +241,7 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 		/// </summary>
 		private void ProcessScriptCallback(object sender, UrlEventArgs a)
 		{
-			_logger?.InfoCallerLog($"For page {a.Main.Url} the script has called back with {a.Parameter}");
+			_logger?.InfoCallerLog($"For page {a.Main?.Url} the script has called back with {a.Parameter}");
 			_processQueue.Enqueue(new PageLoadData(a.Parameter, a.Main, a.Frames));
 		}
 		
@@ -271,9 +271,8 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 
 					if (_callbackUrl.HasValue())
 					{
-						_logger?.InfoCallerLog($"Calling back to: {_callbackUrl} with\nMainPage: {pld.MainPage}\nFrames: {pld.Frames.Length}");
-						// Frames can be null when the window had no frame collection, and then
-						// Length above throws into the catch below.
+						_logger?.InfoCallerLog($"Calling back to: {_callbackUrl} with\nMainPage: {pld.MainPage}\nFrames: {pld.Frames?.Length ?? 0}");
+						// Frames can be null when the window had no frame collection.
 						ApiPostResult result = await _api.CallbackFromLegacyRequestAsync(_callbackUrl, pld.CallbackParameter, pld.MainPage, pld.Frames);
 						string js = result?.GetDecodedJavascript();
 
@@ -291,6 +290,7 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 				}
 				catch (Exception x)
 				{
+					_logger?.ExceptionCallerLog(x, "Caught exception after page load");
 					ShowDebugMessage(x.Message, "Caught exception after page load");
 				}
 			}

@@ -18,12 +18,12 @@ namespace Com.Galnobex.LoIntegration.Web
 		/// <summary>
 		/// Provides a instance that can be used to only log errors for an API call
 		/// </summary>
-		public static readonly IRestApiCallParameters ErrorOnlyTrace = new RestApiCallParameters { TraceErrorsOnly = false };
+		public static readonly IRestApiCallParameters ErrorOnlyTrace = new RestApiCallParameters { TraceErrorsOnly = true };
 
 		/// <summary>
 		/// Provides a instance that can be used to break into the debugger when an API call fails
 		/// </summary>
-		public static readonly IRestApiCallParameters WithBreakOnError = new RestApiCallParameters { BreakOnError = false };
+		public static readonly IRestApiCallParameters WithBreakOnError = new RestApiCallParameters { BreakOnError = true };
 
 		/// <summary>
 		/// Provides a instance that can be used to for default operation of an API call with no tracing

@@ -25,11 +25,11 @@ namespace Com.Galnobex.LoIntegration.Web
 		private readonly IGalnobexLogger _logger;
 		
 		/// <summary>
-		/// Captures everything after "function " up to the first "()" on the same line; for
+		/// Captures the name after "function " when "()" follows it; for
 		/// "function testFunction() {" the match is "testFunction". A function declared with
 		/// parameters matches nothing.
 		/// </summary>
-		private static readonly Regex ExtractFnNameRegex = new Regex(@"(?<=function ).+(?=\(\))");
+		private static readonly Regex ExtractFnNameRegex = new Regex(@"(?<=function )[^(]+(?=\(\))");
 
 
 		/// <summary>
@@ -130,9 +130,9 @@ namespace Com.Galnobex.LoIntegration.Web
 				string fnName = ExtractFnNameRegex.Match(script).Value;
 				// Set on every injection so window.external in the page routes Callback to
 				// ScriptCallback and close to CloseRequest. The callback reads _lastArgs when it
-				// fires, so a callback before any completed page load finds it null.
+				// fires, so a callback before any completed page load reports no page.
 				_b.ObjectForScripting =
-					new ScriptingCallbackEntity(s => ScriptCallback.TryFire(this, new UrlEventArgs(s.Encode64(), _lastArgs.Main, _lastArgs.Frames)), 
+					new ScriptingCallbackEntity(s => ScriptCallback.TryFire(this, new UrlEventArgs(s.Encode64(), _lastArgs?.Main, _lastArgs?.Frames)), 
 						() => CloseRequest.TryFire(this));
 				// Assumes the document has a head element; indexing an empty collection throws.
 				HtmlElement head = doc.GetElementsByTagName("head")[0];
