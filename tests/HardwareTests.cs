@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using Com.Galnobex.Hardware.Comms;
 using Com.Galnobex.Hardware.Definitions;
 using Com.Galnobex.Hardware.Interfaces.Comms;
@@ -91,5 +92,24 @@ public sealed class HardwareTests : IDisposable
         Assert.Equal(1, changes);
         Assert.False(_manager.Responding());
         Assert.Equal("", _button.Sent);
+    }
+
+    [Fact]
+    public async Task OlderEmulatorHoldsAPressForTwoSecondsBeforeItsNextTickAnswersAPing()
+    {
+        using var button = new PanicButtonPortOpsEmulator();
+        var clock = Stopwatch.StartNew();
+        var received = new ConcurrentQueue<(string Data, long At)>();
+        button.SerialDataReceived += (_, e) => received.Enqueue((e.Data, clock.ElapsedMilliseconds));
+
+        // The tick that raises HELP sleeps 2 s with the LED lit; no other tick runs meanwhile.
+        button.Press();
+        Assert.True(await TestSetup.WaitFor(() => received.Count == 1));
+        button.Send("p");
+        Assert.True(await TestSetup.WaitFor(() => received.Count == 2));
+
+        var (help, ack) = (received.First(), received.Last());
+        Assert.Equal(("HELP", "ACK"), (help.Data, ack.Data));
+        Assert.True(ack.At - help.At >= 1900, $"ACK came {ack.At - help.At} ms after HELP");
     }
 }

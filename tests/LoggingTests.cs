@@ -17,4 +17,14 @@ public class LoggingTests
         Assert.Contains($"WARN\t| {nameof(DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger)}: {marker}", text);
         Assert.Contains($"ERROR\t| {nameof(DefaultLoggerWritesToTheUsersLogFileAndServesAsTheGenericLogger)}: {marker}-generic", text);
     }
+
+    [Fact]
+    public void ExceptionLogWritesTheCallersFormattedMessageBeforeTheException()
+    {
+        var marker = Guid.NewGuid().ToString();
+
+        LoggerSource.Default.ExceptionLog(new InvalidOperationException("disk full"), false, "Saving {0} failed", marker);
+
+        Assert.Contains($"| Saving {marker} failed\ndisk full", TestSetup.LogText());
+    }
 }

@@ -34,6 +34,7 @@ public class PanicButtonPortOpsEmulator : ISerialPortOps
     private int _fadeAmount = 10;
     private readonly ConcurrentQueue<string> _msgQueue = new();
     private int _lastButtonState = -1;
+    private int _inTick;
 
     public void Press()
     {
@@ -97,6 +98,9 @@ public class PanicButtonPortOpsEmulator : ISerialPortOps
 
     private void ProcessingLoop(object sender, object e)
     {
+        // A tick that comes while the previous one still sleeps is skipped, so ticks never overlap.
+        if (Interlocked.CompareExchange(ref this._inTick, 1, 0) == 1) { return; }
+
         // An empty queue leaves message null, so c is null and no command branch matches.
         this._msgQueue.TryDequeue(out var message);
 
@@ -177,6 +181,7 @@ public class PanicButtonPortOpsEmulator : ISerialPortOps
         }
 
         this._lastButtonState = this._buttonState;
+        Interlocked.Exchange(ref this._inTick, 0);
     }
 
     public event EventHandler? Ready;

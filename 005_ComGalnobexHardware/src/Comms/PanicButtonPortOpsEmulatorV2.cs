@@ -47,6 +47,8 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
     {
         // Stands for the device instance ID a real connection is given.
         Identifier = $"{nameof(PanicButtonPortOpsEmulatorV2)}\\{Guid.NewGuid():N}";
+        // The link is down until the first ping, so the LED starts with the no-signal flash.
+        setDefaultLedParameters();
         _dt = new RestrictedRepeatTimer(100, ProcessingLoop, false);
         // Queues a "p" every 1.5 s, which keeps the emulated link connected without any caller.
         _pingLoop = new RestrictedRepeatTimer(1500, () => { _msgQueue.Enqueue("p"); }, true);
@@ -154,7 +156,13 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
                 _connected = validPingState;
                 if (_connected)
                 {
-                    setLedParameters(0, 0, false);
+                    // The current state's pattern comes back, as 'a' and 'r' set it.
+                    if (_buttonState == 2)
+                        setLedParameters(300, 150, false);
+                    else if (_buttonState == 3)
+                        setLedParameters(1800, 0, true);
+                    else
+                        setLedParameters(0, 0, false);
                     // Like a real port once opened, a link that comes up reports ready.
                     this.Ready.TryFire(this);
                 }

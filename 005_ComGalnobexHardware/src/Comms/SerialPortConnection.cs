@@ -216,12 +216,16 @@ public class SerialPortConnection : ISerialPortConnection
     {
         try
         {
-            // Reads one line per event, so the device must end each message with a newline.
-            var data = this._serialPort?.ReadLine().Trim();
-            if (data.HasValue(true))
+            // Reads every line the event brought; the device must end each message with a newline.
+            do
             {
-                this.SerialDataReceived.TryFire(this, new SerialPortOpsEventArgs(data));
+                var data = this._serialPort?.ReadLine().Trim();
+                if (data.HasValue(true))
+                {
+                    this.SerialDataReceived.TryFire(this, new SerialPortOpsEventArgs(data));
+                }
             }
+            while (this._serialPort?.BytesToRead > 0);
         }
         catch (Exception e)
         {

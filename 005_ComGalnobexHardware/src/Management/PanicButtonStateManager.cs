@@ -28,7 +28,8 @@ namespace Com.Galnobex.Hardware.Management
         private readonly IGalnobexLogger? _logger;
         /// <summary>
         /// Every entry here has its event handlers hooked; RemoveConnection unhooks and disposes an
-        /// entry before it leaves the list.
+        /// entry before it leaves the list. The scan timer, the ports' events and callers touch it
+        /// from different threads, so every access holds its lock.
         /// </summary>
         private readonly List<ISerialPortOps> _ops = [];
 
@@ -233,7 +234,9 @@ namespace Com.Galnobex.Hardware.Management
         {
             // Iterates over a copy, because a simulated error can raise PortError, which removes
             // entries from _ops.
-            _ops.ToArray().ForEach(p => p.SimulateError());
+            ISerialPortOps[] items;
+            lock (_ops) items = _ops.ToArray();
+            items.ForEach(p => p.SimulateError());
         }
 
         public bool IsAvailable
@@ -265,13 +268,13 @@ namespace Com.Galnobex.Hardware.Management
             }
         }
 
-        public string? MainButtonId => _ops.FirstOrDefault()?.Identifier;
+        public string? MainButtonId { get { lock (_ops) return _ops.FirstOrDefault()?.Identifier; } }
 
         /// <summary>
         /// Only connections with an identifier are listed, so this list can be shorter than the
         /// number of connections.
         /// </summary>
-        public string[] AllButtonIds => _ops.Where(o => o.Identifier.HasValue(true)).Select(o => o.Identifier!).ToArray();
+        public string[] AllButtonIds { get { lock (_ops) return _ops.Where(o => o.Identifier.HasValue(true)).Select(o => o.Identifier!).ToArray(); } }
         public event EventHandler<PanicButtonStateChangeEventArgs>? StateChanged;
         public event EventHandler? IsAvailableChanged;
 
@@ -291,6 +294,7 @@ namespace Com.Galnobex.Hardware.Management
                 if (!value)
                 {
                     ClearConnections();
+                    CheckIsAvailable();
                 }
             }
         }
@@ -307,7 +311,9 @@ namespace Com.Galnobex.Hardware.Management
             var changesMade = false;
 
 
-            foreach (var o in _ops.ToArray())
+            ISerialPortOps[] current;
+            lock (_ops) current = _ops.ToArray();
+            foreach (var o in current)
             {
                 var comPort = o.ComPort;
                 // A connection that still works keeps its port, and that port is taken out of the
@@ -331,8 +337,18 @@ namespace Com.Galnobex.Hardware.Management
                 var conn = await CreatePortConnectionAsync(comPort);
                 if (conn is not null)
                 {
-                    _ops.Add(conn);
-                    changesMade = true;
+                    // A scan that ends after a disable or dispose closes what it opened.
+                    lock (_ops)
+                    {
+                        if (_isEnabled && !_isDisposed)
+                        {
+                            _ops.Add(conn);
+                            changesMade = true;
+                            continue;
+                        }
+                    }
+
+                    RemoveConnection(conn, false);
                 }
             }
 
@@ -350,13 +366,17 @@ namespace Com.Galnobex.Hardware.Management
 
         private void CheckIsAvailable()
         {
-            IsAvailable = _ops.Any(p => p.IsOk);
+            bool available;
+            lock (_ops) available = _ops.Any(p => p.IsOk);
+            IsAvailable = available;
         }
 
         private bool DoSend(string msg)
         {
             int count = 0;
-            foreach (var o in _ops.ToArray())
+            ISerialPortOps[] items;
+            lock (_ops) items = _ops.ToArray();
+            foreach (var o in items)
             {
                 
                 // The message goes to every connection and does not stop at the first failure. The
@@ -444,7 +464,7 @@ namespace Com.Galnobex.Hardware.Management
             // call back into this manager.
             HookPort(po, false);
             po.Dispose();
-            _ops.Remove(po);
+            lock (_ops) _ops.Remove(po);
 
             if (checkAvailability)
             {
@@ -507,10 +527,14 @@ namespace Com.Galnobex.Hardware.Management
 
         private void ClearConnections()
         {
-            var items = _ops.ToArray();
+            ISerialPortOps[] items;
             // The list is cleared first, so any events raised while disposing connections see no
             // connections.
-            _ops.Clear();
+            lock (_ops)
+            {
+                items = _ops.ToArray();
+                _ops.Clear();
+            }
             items.ForEach(o => RemoveConnection(o, false));
         }
 

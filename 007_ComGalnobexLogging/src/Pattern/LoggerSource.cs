@@ -265,6 +265,9 @@ namespace Com.Galnobex.Logging.Pattern
             // Only the first inner exception is reported. When one exists, its stack trace is used
             // instead of the outer one.
             var logString = innerEx == null ? ex.Message : $"Outer({ex.Message})\nInner({innerEx.Message})";
+            // The caller's message, when given, comes first, formatted as GalnobexLog formats one.
+            if (formatString.HasValue())
+                logString = (prms.Length > 0 ? string.Format(formatString, prms) : formatString) + "\n" + logString;
 
             if (showStackTrace)
             {
@@ -504,7 +507,7 @@ namespace Com.Galnobex.Logging.Pattern
             {
                 File = logRoot.SafeCombinePath(@"log\galnobex-app-log.txt"),
                 AppendToFile = true,
-                Layout = new log4net.Layout.PatternLayout("%date [%thread]&#x9;%level&#x9;| %message%newline")
+                Layout = new log4net.Layout.PatternLayout("%date [%thread]\t%level\t| %message%newline")
             };
             ((log4net.Repository.Hierarchy.Logger)Log.Logger).AddAppender(rfa);
         }
@@ -668,7 +671,7 @@ namespace Com.Galnobex.Logging.Pattern
                         // instead of trimming lists and refreshing it
                         if (_displayLogs.Count - MaxLogs > 0)
                         {
-                            _displayLogs.RemoveRange(0, numOverFlow);
+                            _displayLogs.RemoveRange(0, _displayLogs.Count - MaxLogs);
                         }
 
                         Notify(nameof(DisplayLogsCount));
@@ -686,15 +689,16 @@ namespace Com.Galnobex.Logging.Pattern
                     UiContext.Instance.Call(() =>
                     {
                         _displayLogs.AddRangeNotify(_allLogs, true);
+                        Notify(nameof(DisplayLogsCount));
                     });
                 }
                 else
                 {
                     var lcFilter = _displayLogsFilter.ToLower();
-                    // The list is copied on the calling thread so that the background filter works
+                    // The list is copied on the UI thread so that the background filter works
                     // on a fixed snapshot. DumpLogs may add to _allLogs on the UI thread while the
                     // filter runs.
-                    var ufLogsCopy = _allLogs.ToArray();
+                    var ufLogsCopy = await UiContext.Instance.CallAsync(() => _allLogs.ToArray());
                     // Filtering runs off the UI thread. Only the result is posted back to replace
                     // the displayed items.
                     IGalnobexLog[] filteredItems = await Task.Run(() => 
@@ -705,6 +709,7 @@ namespace Com.Galnobex.Logging.Pattern
                     UiContext.Instance.Call(() =>
                     {
                         _displayLogs.AddRangeNotify(filteredItems, true);
+                        Notify(nameof(DisplayLogsCount));
                     });
                 }
             });

@@ -26,6 +26,7 @@ namespace Com.Galnobex.Logging.Pattern
         return;
       
       _inst?.Dispose ();
+      _inst = null;
 
       _currentDsn = dsn;
 
