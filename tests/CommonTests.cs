@@ -1,10 +1,16 @@
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Serialization;
+using Com.Galnobex.Common.Collection;
+using Com.Galnobex.Common.Converters;
 using Com.Galnobex.Common.Definitions;
 using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.Common.Json;
 using Com.Galnobex.Common.Utility;
 using Com.Galnobex.Common.Web;
+using Microsoft.UI.Xaml;
 
 namespace Galnobex.Tests;
 
@@ -108,5 +114,80 @@ public class CommonTests
         Assert.Equal(PingResult.Ok, await PingHelper.PingAsync("host.invalid", 1, 10, "127.0.0.1"));
         Assert.Equal(PingResult.Timeout, await PingHelper.PingAsync("host.invalid", 2, 10, "other.invalid"));
         Assert.Equal(PingResult.Fail, await PingHelper.PingAsync(""));
+    }
+    [Fact]
+    public void ObservableCollectionUndoesItsFirstChangeAndHoldsBackAdditionsUntilConfirmed()
+    {
+        var items = new ObservableCollectionEx<int>();
+        items.AddRangeNotify(false, 1, 2, 3);
+        items.AutoUndo = true;
+        items.Add(4);
+        items.Undo();
+        Assert.Equal([1, 2, 3], items);
+        items.Remove(1);
+        items.Undo();
+        Assert.Equal([1, 2, 3], items);
+
+        items.AutoUndo = false;
+        var changes = new List<NotifyCollectionChangedEventArgs>();
+        items.CollectionChanged += (_, e) => changes.Add(e);
+        items.AddWithoutNotify(5);
+        items.AddWithoutNotify(6);
+        Assert.Equal([1, 2, 3], items);
+        Assert.Empty(changes);
+        items.ConfirmAdditions();
+        Assert.Equal([1, 2, 3, 5, 6], items);
+        Assert.Equal([5, 6], changes.Single().NewItems!.Cast<int>());
+    }
+
+    [Fact]
+    public void VisibilityConverterHidesAnUnsetDateAndConvertsAVisibilityBack()
+    {
+        var converter = new BoolToVisibilityConverterEx();
+
+        Assert.Equal(Visibility.Collapsed, converter.Convert(DateTime.MinValue, typeof(Visibility), null!, ""));
+        Assert.Equal(Visibility.Visible, converter.Convert(DateTime.Now, typeof(Visibility), null!, ""));
+        Assert.Equal(false, converter.ConvertBack(Visibility.Collapsed, typeof(bool), null!, ""));
+        Assert.Equal(true, converter.ConvertBack(Visibility.Visible, typeof(bool), null!, ""));
+    }
+
+    [Fact]
+    public void SplitOnMatchKeepsEveryItemThatFailsThePredicate()
+    {
+        var (even, odd) = new[] { 1, 2, 3, 3, 2, 5 }.SplitOnMatch(n => n % 2 == 0);
+
+        Assert.Equal([2, 2], even);
+        Assert.Equal([1, 3, 3, 5], odd);
+    }
+
+    [Fact]
+    public void NeedsFormattingCountsPlaceholdersWithLongFormatsAndNotUnclosedBraces()
+    {
+        Assert.Equal(3, "On {0:yyyy-MM-dd} at {1:HH:mm} paid {2:N2}".NeedsFormatting());
+        Assert.Equal(1, "{0} {1{".NeedsFormatting());
+    }
+
+    [Fact]
+    public async Task RequestBodySentInChunksIsReadIntoItsClass()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        using var client = new HttpClient();
+        var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{port}/") { Content = new StringContent("""{"name":"a"}""") };
+        request.Headers.TransferEncodingChunked = true;
+        var send = client.SendAsync(request);
+
+        var context = await listener.GetContextAsync();
+        var (text, stamp) = context.Request.FromRequest<IStamp, Stamp>();
+        context.Response.Close();
+        await send;
+
+        Assert.Equal(-1, context.Request.ContentLength64);
+        Assert.Equal(("""{"name":"a"}""", "a"), (text, stamp?.Name));
     }
 }

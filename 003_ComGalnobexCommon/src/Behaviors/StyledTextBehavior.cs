@@ -37,15 +37,14 @@ public class StyledTextBehavior : Behavior<TextBlock>
 
     private void UpdateText()
     {
-        // A null array leaves the existing inlines unchanged rather than clearing them.
-        if (StringItems == null)
+        // A null array leaves the existing inlines unchanged rather than clearing them; a value set
+        // before attachment waits for OnAttached, since there is no target yet.
+        if (StringItems == null || AssociatedObject == null)
         {
             return;
         }
 
-        // The null-forgiving access assumes a target is attached; a value set before attachment
-        // reaches here through the change callback with no target.
-        var inlines = AssociatedObject!.Inlines;
+        var inlines = AssociatedObject.Inlines;
         // Inlines are rebuilt from scratch so the runs always match the current array.
         inlines.Clear();
         foreach (var item in StringItems)

@@ -226,12 +226,6 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// </summary>
     protected void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
     {
-        // With AutoUndo on, the first notification takes the snapshot, but the items have already
-        // changed by then, so the mark holds the state after the change.
-        if (AutoUndo && _undoState == null)
-        {
-            UndoMark();
-        }
         // The handler is copied to a local so an unsubscribe during the call cannot turn it null
         // between check and invoke.
         NotifyCollectionChangedEventHandler? collectionHandler = CollectionChanged;
@@ -355,9 +349,8 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     private void AddWithoutNotifyInternal(T item)
     {
         Interlocked.Increment(ref _inUpdateCount);
-        // This Add still notifies, because notifications are gated on _suppress, not on
-        // _inUpdateCount.
-        Add(item);
+        // The item waits in the pending list until ConfirmAdditions adds it with one notification.
+        (_childrenToAdd ??= []).Add(item);
         Interlocked.Decrement(ref _inUpdateCount);
     }
 
@@ -422,6 +415,11 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void ClearItems()
     {
+        // With AutoUndo on, the first change takes the snapshot before the items change.
+        if (AutoUndo && _undoState == null)
+        {
+            UndoMark();
+        }
         // Notifications are raised only after the base change, so handlers see the new contents.
         base.ClearItems();
         if (_suppress == 0)
@@ -435,6 +433,11 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void RemoveItem(int index)
     {
+        // With AutoUndo on, the first change takes the snapshot before the items change.
+        if (AutoUndo && _undoState == null)
+        {
+            UndoMark();
+        }
         // The item is read before removal because the Remove event must carry it with its former
         // index.
         T origItem = this[index];
@@ -449,6 +452,11 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void InsertItem(int index, T item)
     {
+        // With AutoUndo on, the first change takes the snapshot before the items change.
+        if (AutoUndo && _undoState == null)
+        {
+            UndoMark();
+        }
         base.InsertItem(index, item);
         if (_suppress == 0)
         {
@@ -460,6 +468,11 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void SetItem(int index, T item)
     {
+        // With AutoUndo on, the first change takes the snapshot before the items change.
+        if (AutoUndo && _undoState == null)
+        {
+            UndoMark();
+        }
         var priorItem = this[index];
         base.SetItem(index, item);
         if (_suppress == 0)
@@ -477,6 +490,11 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <param name="newIndex">Destination index of the item.</param>
     protected virtual void MoveItem(int oldIndex, int newIndex)
     {
+        // With AutoUndo on, the first change takes the snapshot before the items change.
+        if (AutoUndo && _undoState == null)
+        {
+            UndoMark();
+        }
         var item = this[oldIndex];
 
         // The base members are called directly so the intermediate remove and insert raise no

@@ -73,8 +73,7 @@ public class BoolToVisibilityConverterEx : IValueConverter
         // The result of this call is discarded; the expression below computes the state again.
         StandardCheck(value, Invert, parameter);
 
-        // Unlike StandardCheck, this expression has no DateTime case, so a DateTime value falls to
-        // the null test and is always on.
+        // Like StandardCheck, a DateTime is on unless it is the minimum value.
         var state = ((value != null) && value.GetType().IsEnum)
             ? (value.Equals(parameter) || value.ToString()!.Equals(parameter))
             : ((value is bool b)
@@ -85,9 +84,11 @@ public class BoolToVisibilityConverterEx : IValueConverter
                         ? n != 0
                         : ((value is decimal d)
                             ? d != decimal.Zero
-                            : ((value is ICollection ic)
-                                ? (ic.Count > 0)
-                                : (value != null))))));
+                            : ((value is DateTime dt)
+                                ? dt != DateTime.MinValue
+                                : ((value is ICollection ic)
+                                    ? (ic.Count > 0)
+                                    : (value != null)))))));
         // The state is visible when it differs from Invert.
         return (state == Invert) ? Visibility.Collapsed : Visibility.Visible;
     }
@@ -100,7 +101,11 @@ public class BoolToVisibilityConverterEx : IValueConverter
         {
             newValue = ((bool)value) ? Visibility.Visible : Visibility.Collapsed;
         }
-        // A non-bool value counts as Visible, and the Invert flag is applied to the result.
+        else if (value is Visibility visibility)
+        {
+            newValue = visibility;
+        }
+        // Any other value counts as Visible, and the Invert flag is applied to the result.
         return (newValue == Visibility.Visible) ? !Invert : Invert;
     }
 }

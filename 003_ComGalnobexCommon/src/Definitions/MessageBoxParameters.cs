@@ -227,7 +227,7 @@ public class MessageBoxParameters(
         ButtonTwo = btnTwo;
         // Visibility and count are computed properties, so they are raised together with the two
         // button names.
-        Notify(nameof(ButtonOne), nameof(ButtonTwo), nameof(VisibleButtonCount), nameof(VisibleButtons));
+        Notify(nameof(ButtonOne), nameof(ButtonTwo), nameof(ButtonTwoVisibility), nameof(VisibleButtonCount), nameof(VisibleButtons));
     }
 
     /// <summary>

@@ -60,7 +60,7 @@ public record MessageButton(int Id, string Text, bool Accent = false)
     /// <summary>
     /// "Dismiss Now" button .
     /// </summary>
-    public static MessageButton DismissNow = new(7, "Dismiss now", true);
+    public static MessageButton DismissNow = new(8, "Dismiss now", true);
 
     /// <summary>
     /// Bindable Command with the identification parameters as input parameter.

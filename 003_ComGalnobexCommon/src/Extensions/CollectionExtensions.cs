@@ -55,9 +55,7 @@ namespace Com.Galnobex.Common.Extensions
         public static (T[], T[]) SplitOnMatch<T>(this IReadOnlyCollection<T> coll, Predicate<T> pred)
         {
             T[] matched = coll.Where(t => pred(t)).ToArray();
-            // Except is a set operation, so duplicates are collapsed and any item equal to a
-            // matched one is dropped from the remainder too.
-            T[] remain = coll.Except(matched).ToArray();
+            T[] remain = coll.Where(t => !pred(t)).ToArray();
             return (matched, remain);
         }
 

@@ -22,9 +22,9 @@ public static class IconExtensions
     {
         try
         {
-            // The Assembly the method is called on is not used; the resource is looked up in the
-            // entry assembly, and a missing resource gives null.
-            return Assembly.GetEntryAssembly()?.GetManifestResourceStream(name) is { } stm ? new Icon(stm) : null;
+            // The resource is looked up in the given assembly, and a missing resource gives null.
+            using var stm = a.GetManifestResourceStream(name);
+            return stm != null ? new Icon(stm) : null;
         }
         catch (Exception ex)
         {

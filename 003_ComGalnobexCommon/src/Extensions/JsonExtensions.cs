@@ -53,14 +53,14 @@ namespace Com.Galnobex.Common.Extensions
             var inputString = string.Empty; 
             try
             {
-                // ContentLength64 is -1 when the length is unknown, so the loop does not run and
-                // the body is read as empty.
+                // ContentLength64 is -1 when the length is unknown, so the body is then read to its
+                // end.
                 long length = self.ContentLength64;
                 using MemoryStream body = new ();
                 // Reads go in 80 KB chunks, and each is capped by the bytes still expected so no
                 // read goes past the declared length.
                 byte[] buffer = new byte[81920];
-                long remaining = length;
+                long remaining = length < 0 ? long.MaxValue : length;
                 while (remaining > 0)
                 {
                     int read = self.InputStream.Read(buffer, 0, (int)Math.Min(buffer.Length, remaining));

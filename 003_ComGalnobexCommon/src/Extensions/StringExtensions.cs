@@ -191,10 +191,10 @@ namespace Com.Galnobex.Common.Extensions
         private static readonly Regex SimpleNumberRegex = new("[0-9]+");
 
         /// <summary>
-        /// Counts brace placeholders such as "{0}" or "{1:N}"; the text is not checked against
+        /// Counts brace placeholders such as "{0}" or "{1:N2}"; the text is not checked against
         /// string.Format rules.
         /// </summary>
-        private static readonly Regex NeedsFormatRegex = new(@"[{]\d+(:.)*[}^{]", RegexOptions.None);
+        private static readonly Regex NeedsFormatRegex = new(@"[{]\d+(:[^{}]*)?[}]", RegexOptions.None);
 
         /// <summary>Tests if a file has one of the passed extensions (ignoring case)</summary>
         /// <param name="path"></param>
@@ -239,9 +239,8 @@ namespace Com.Galnobex.Common.Extensions
         {
             try
             {
-                // For a path that does not exist, File.GetLastWriteTime returns a fixed default
-                // time instead of throwing, so a missing file still yields a value here.
-                return path.HasValue() ? File.GetLastWriteTime(path) : null;
+                // A missing file gives null, as File.GetLastWriteTime would give a fixed default time.
+                return path.FileExists() ? File.GetLastWriteTime(path) : null;
             }
             catch (Exception ex)
             {

@@ -15,9 +15,9 @@ namespace Com.Galnobex.Common.Extensions
         public static bool IsFrameless(this Window win)
         {
             OverlappedPresenter presenter = win.GetOverlappedPresenter();
-            // Returns true when the window has a border or title bar, and false when there is no
-            // overlapped presenter.
-            return presenter != null && (presenter.HasBorder || presenter.HasTitleBar);
+            // Returns true when the window has neither border nor title bar, and false when there is
+            // no overlapped presenter.
+            return presenter != null && !(presenter.HasBorder || presenter.HasTitleBar);
         }
 
         public static IntRect ScaleRectToDpi(this Window win, IntRect rect)

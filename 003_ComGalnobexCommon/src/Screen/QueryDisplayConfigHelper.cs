@@ -309,20 +309,19 @@ public class QueryDisplayConfigHelper
             return null;
         }
 
-        // Uses the allocated length, not the modeCount updated by QueryDisplayConfig.
-        var n = displayModes.Length;
+        // Uses the pathCount updated by QueryDisplayConfig, not the allocated length.
+        var n = (int)pathCount;
 
         var listAdapterData = new List<AdapterData>();
 
-        // Assumes modes come in source/target pairs; an odd count would read past the end at i +
-        // 1.
-        for (var i = 0; i < n; i += 2)
+        // Each path names its source and target modes, so a source shared by cloned targets is
+        // paired with each of them.
+        for (var i = 0; i < n; i++)
         {
-            var modeInfo1 = displayModes[i];
-            var modeInfo2 = displayModes[i + 1];
+            var modeInfo1 = displayModes[displayPaths[i].sourceInfo.modeInfoIdx];
+            var modeInfo2 = displayModes[displayPaths[i].targetInfo.modeInfoIdx];
 
-            // The pair may come in either order, so the type of the first entry decides which is
-            // the source.
+            // The type of the first entry decides which is the source.
             var sourceInfo = modeInfo1.infoType == DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE
                 ? modeInfo1
                 : modeInfo2;

@@ -137,10 +137,9 @@ public class ScreenSetup : IScreenSetup
         // before the loop below reads it.
         PInvoke.EnumDisplayMonitors(default, null, EnumProc, new LPARAM(0));
 
-        // Min throws InvalidOperationException when the enumeration found no monitor, so the
-        // static constructor, and with it every use of this type, fails on a machine with no
-        // monitors. Despite its name, this holds the smallest factor.
-        var maxScalingFactor = RawScreenData.Min(static t => t.Item4);
+        // With no monitor there are no screens and the factor is unused. Despite its name, this
+        // holds the smallest factor.
+        var maxScalingFactor = RawScreenData.Count > 0 ? RawScreenData.Min(static t => t.Item4) : 1.0;
 
         var displayPaths = QueryDisplayConfigHelper.GetAvailableAdapterData();
         var pathsCount = displayPaths?.Length ?? 0;
