@@ -1,7 +1,6 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Serialization;
 using Com.Galnobex.Common.Collection;
 using Com.Galnobex.Common.Converters;
@@ -115,6 +114,7 @@ public class CommonTests
         Assert.Equal(PingResult.Timeout, await PingHelper.PingAsync("host.invalid", 2, 10, "other.invalid"));
         Assert.Equal(PingResult.Fail, await PingHelper.PingAsync(""));
     }
+
     [Fact]
     public void ObservableCollectionUndoesItsFirstChangeAndHoldsBackAdditionsUntilConfirmed()
     {
@@ -170,10 +170,7 @@ public class CommonTests
     [Fact]
     public async Task RequestBodySentInChunksIsReadIntoItsClass()
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        var port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        var port = RestApiClientTests.FreePort();
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
