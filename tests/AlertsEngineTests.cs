@@ -13,6 +13,7 @@ using Com.Galnobex.DtAppCore.Interfaces.Model;
 using Com.Galnobex.DtAppCore.Model;
 using Com.Galnobex.Hardware.Management;
 using Com.Galnobex.Logging.Pattern;
+using Galnobex.StandIn;
 
 namespace Galnobex.Tests;
 
@@ -59,6 +60,7 @@ public class AlertsEngineTests
         Assert.Equal((ann.LocationId, buttonId), (pairing.GetProperty("locationId").GetString(), pairing.GetProperty("panicButtonIdentifiers")[0].GetString()));
         await engine.ClearButtonPairingAsync();
         Assert.Equal((AlertsEngineNotification.ButtonUnpaired, null), (notifications.Last(), Saved().LastPairedButton));
+        Assert.Empty(server.Pairings[ann.StaffId!].PanicButtonIdentifiers!);
 
         // Sentry was set up from the pairing's DSN.
         var marker = Guid.NewGuid().ToString();
@@ -116,5 +118,27 @@ public class AlertsEngineTests
         Assert.Equal((-1, "Unable to communicate with the server - no ports available"), (second.ListeningOnPort, secondTray.Balloons.Single()));
         Assert.True(await TestSetup.WaitFor(() => secondStates.LastOrDefault() == AppUsabilityState.LocalServerUnavailable));
         Assert.Equal(Tray(AppTrayState.Notification, AppTrayTooltip.NoPortsAvailable), secondTray.Last);
+    }
+
+    [Fact]
+    public async Task EngineWhoseServerIsDownWhileTheNetworkIsUpReportsTheServerUnavailableAndKeepsTheButtonPairingItCouldNotSend()
+    {
+        await TestSetup.Server;
+        await TestSetup.WaitFor(() => NetworkHelper.Instance.IsConnected);
+        Environment.SetEnvironmentVariable("GALNOBEX_BUTTON_EMULATOR", "1");
+        // Dee's app was paired with a server that is down now; her button was paired as B1.
+        var down = await StandInServer.StartAsync();
+        var dee = down.IssuePairing("Dee", "Ward 9").FromJson<IServerAppPairingInfo>(new JsonConcreteConverter<IServerAppPairingInfo, ServerAppPairingInfo>())!;
+        await down.DisposeAsync();
+        new DtAppConfigAccess().SavePairingInfo(Environment.UserName, dee, "B1");
+        var states = new ConcurrentQueue<AppUsabilityState>();
+        var notifications = new ConcurrentQueue<AlertsEngineNotification>();
+        using var engine = new AlertsEngine(new ActiveAlertsManager(), new TrayRecorder(), new LabOrderingEngine(), LoggerSource.Default, null, new Range(23330, 23339));
+        engine.StateChanged += (_, e) => states.Enqueue(e.NewState);
+        engine.Notification += (_, e) => notifications.Enqueue(e.Notification);
+
+        Assert.True(await TestSetup.WaitFor(() => states.LastOrDefault() == AppUsabilityState.RemoteServerUnavailable));
+        await engine.ClearButtonPairingAsync();
+        Assert.Equal(("B1", 0), (Saved().LastPairedButton, notifications.Count));
     }
 }

@@ -506,11 +506,11 @@ namespace Com.Galnobex.DtAppCore.Model
                 buttonId = _panicButtonState.MainButtonId;
             }
 
-            // Button pairing credentials.
-            ResponseHeader ar = await _rServer.PairAsync(_panicButtonState.AllButtonIds);
-            // A null result means the server call failed, so the saved id is left as it was and no
-            // notification fires.
-            if (ar != null)
+            // Button pairing credentials; unpairing sends no button ids.
+            ResponseHeader ar = await _rServer.PairAsync(buttonId == null ? [] : _panicButtonState.AllButtonIds);
+            // A null or unsuccessful result means the server call failed, so the saved id is left as
+            // it was and no notification fires.
+            if (ar?.Success == true)
             {
                 _configAccess.SavePairedButtonId(_activeWinUser, buttonId);
                 FireNotification(buttonId == null ? AlertsEngineNotification.ButtonUnpaired : AlertsEngineNotification.ButtonPaired);

@@ -36,7 +36,7 @@ public sealed class GalnobexPushService(IGalnobexLogger? logger = null) : IGalno
     {
         // A previous connection is fully closed first so only one client and timer exist at a
         // time.
-        if (_client != null) await CloseAsync();
+        if (_client != null || _timer != null) await CloseAsync();
         _appKey  = appKey;
         _channel = channel;
 
@@ -67,6 +67,16 @@ public sealed class GalnobexPushService(IGalnobexLogger? logger = null) : IGalno
                 await _client.DisconnectAsync();
             }
 
+            // A client that is not connected is detached and closed before a new one replaces it,
+            // so it cannot reconnect beside the new one.
+            if (_client is { } old)
+            {
+                old.ConnectionStateChanged -= ClientOnConnectionStateChanged;
+                old.Connected              -= ClientOnConnected;
+                old.Disconnected           -= ClientOnDisconnected;
+                await old.DisconnectAsync();
+            }
+
             // Copied to locals because CloseAsync can null the fields while this tick is awaiting.
             var appKey  = _appKey;
             var channel = _channel;
@@ -84,8 +94,7 @@ public sealed class GalnobexPushService(IGalnobexLogger? logger = null) : IGalno
             // Create client
             logger?.InfoCallerLog($"{nameof(GalnobexPushService)}: Attempting connect to channel: {channel}");
             var options = new PusherOptions { Cluster = "eu" };
-            // A new client is created on each attempt; the old one's handlers are not detached
-            // here.
+            // A new client is created on each attempt.
             var client  = _client = new Pusher(appKey, options);
 
             client.ConnectionStateChanged += ClientOnConnectionStateChanged;
@@ -189,6 +198,7 @@ public sealed class GalnobexPushService(IGalnobexLogger? logger = null) : IGalno
     {
         _timer?.Dispose();
         _timer = null;
+        CloseAsync();
     }
 
 

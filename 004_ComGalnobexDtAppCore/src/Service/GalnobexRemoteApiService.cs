@@ -280,8 +280,9 @@ public sealed class GalnobexRemoteApiService : RestApiClientBase, IGalnobexRemot
 
         if (start)
         {
-            // Each tick awaits PingAsync, which logs its result.
-            _timer = new RestrictedRepeatTimer(ServerPingTimeout, async () => await PingAsync(), true);
+            // Each tick awaits PingAsync, which logs its result; an answer sets IsLive, while no call
+            // (no URL or network) leaves it as it is.
+            _timer = new RestrictedRepeatTimer(ServerPingTimeout, async () => { if (await PingAsync() is { } rh) IsLive = rh.Success; }, true);
         }
     }
 

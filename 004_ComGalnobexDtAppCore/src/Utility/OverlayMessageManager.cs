@@ -22,13 +22,14 @@ namespace Com.Galnobex.DtAppCore.Utility
     public sealed class OverlayMessageManager : IOverlayMessageManager
     {
         /// <summary>
-        /// Hooks the alert source and the shared UI ticker for the lifetime of this instance;
-        /// neither handler is removed in Dispose, so the manager stays reachable from both.
+        /// Hooks the alert source and the shared UI ticker for the lifetime of this instance; both
+        /// handlers are removed in Dispose.
         /// </summary>
         public OverlayMessageManager(IActiveAlertsManager alertsManager)
         {
             //Whenever the manager alerts update, update overlays
-            alertsManager.AlertsUpdated += (_, _) => OnAlertsUpdated(alertsManager);
+            _alertsManager = alertsManager;
+            alertsManager.AlertsUpdated += _alertsUpdated = (_, _) => OnAlertsUpdated(alertsManager);
             UiContext.Instance.Ticker += OnTicker;
             UiContext.Instance.StartTickerTimer();
         }
@@ -45,6 +46,8 @@ namespace Com.Galnobex.DtAppCore.Utility
         /// </summary>
         private List<IMessageBoxParameters>  _cancelledMessages = new();
         private bool         _isEnabled = true;
+        private readonly IActiveAlertsManager _alertsManager;
+        private readonly EventHandler         _alertsUpdated;
 
         public Task ShowAsync(MessageBoxOption displayOption, params MessageBoxParameters[] mbp)
         {
@@ -192,8 +195,10 @@ namespace Com.Galnobex.DtAppCore.Utility
             // Every show replaces all overlays, one per screen, rather than adding to them.
             CloseOverlayWindows();      //Windows are created here so we just need to close them if it's time for updated alerts
 
+            // A screen whose overlay could not be created gets none.
             foreach (var s in ScreenSetup.Instance.AllScreens)
-                _overlays.Add(await CreateOverlayAndHookAsync(displayOption, s, msg));
+                if (await CreateOverlayAndHookAsync(displayOption, s, msg) is { } overlay)
+                    _overlays.Add(overlay);
         }
 
         private async Task<OverlayWindow?> CreateOverlayAndHookAsync(MessageBoxOption displayOption, ScreenDetails s, params IMessageBoxParameters[] messages)
@@ -244,6 +249,8 @@ namespace Com.Galnobex.DtAppCore.Utility
         
         public void Dispose()
         {
+            _alertsManager.AlertsUpdated -= _alertsUpdated;
+            UiContext.Instance.Ticker -= OnTicker;
             CloseOverlayWindows();
         }
     }
