@@ -3,6 +3,7 @@ using System.Text.Json.Serialization;
 using Com.Galnobex.Common.Definitions;
 using Com.Galnobex.Common.Extensions;
 using Com.Galnobex.Common.Json;
+using Com.Galnobex.Common.Threading;
 using Com.Galnobex.Common.Utility;
 using Com.Galnobex.Common.Web;
 
@@ -23,6 +24,19 @@ public class CommonTests
     }
 
     private static readonly JsonConverter[] Converters = [new JsonConcreteConverter<IStamp, Stamp>(), new JsonDateTimeConverter()];
+
+    /// <summary>
+    /// Runs what is posted on the pool, as a dispatcher runs it on its thread, and keeps what it
+    /// throws from ending the test run.
+    /// </summary>
+    private sealed class DispatchingContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) => Task.Run(() =>
+        {
+            try { d(state); }
+            catch (Exception) { }
+        });
+    }
 
     [Fact]
     public void InterfaceTypedJsonReadsThroughItsClassWithServerTimesAsLocal()
@@ -58,6 +72,34 @@ public class CommonTests
         await Task.Delay(600);
         Assert.Equal([5], runs);
         Assert.Equal(0, exec.TripCount);
+    }
+
+    [Fact]
+    public async Task RestrictedRepeatTimerKeepsTickingAfterItsCallbackThrows()
+    {
+        var ticks = 0;
+        using var timer = new RestrictedRepeatTimer(20, () =>
+        {
+            Interlocked.Increment(ref ticks);
+            throw new InvalidOperationException("tick failed");
+        });
+
+        Assert.True(await TestSetup.WaitFor(() => Volatile.Read(ref ticks) >= 3));
+    }
+
+    [Fact]
+    public async Task CallAsyncOffTheUiThreadFaultsItsTaskWhenTheFunctionThrows()
+    {
+        var ui = new UiContext();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new DispatchingContext());
+        ui.Init(new object());
+        SynchronizationContext.SetSynchronizationContext(previous);
+
+        var call = ui.CallAsync<int>(() => throw new InvalidOperationException("func failed"));
+
+        Assert.Same(call, await Task.WhenAny(call, Task.Delay(10000)));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => call);
     }
 
     [Fact]

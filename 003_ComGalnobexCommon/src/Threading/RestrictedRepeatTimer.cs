@@ -66,8 +66,8 @@ public sealed class RestrictedRepeatTimer : IDisposable
     }
 
     /// <summary>
-    /// async void: an exception from either callback is not caught here, leaves _monitor at 1 and
-    /// blocks every later tick.
+    /// async void: an exception from either callback is caught here, as System.Timers does for a
+    /// plain handler, so it neither ends the process nor leaves _monitor at 1.
     /// </summary>
     private async void OnElapsed(object sender, ElapsedEventArgs e)
     {
@@ -82,13 +82,19 @@ public sealed class RestrictedRepeatTimer : IDisposable
             _timeoutToApply = 0;
         }
 
-        if (_callback != null)
+        try
         {
-            _callback();
+            if (_callback != null)
+            {
+                _callback();
+            }
+            else if (_taskCallback != null)
+            {
+                await _taskCallback();
+            }
         }
-        else if (_taskCallback != null)
+        catch (Exception)
         {
-            await _taskCallback();
         }
 
         Interlocked.Exchange(ref _monitor, 0);

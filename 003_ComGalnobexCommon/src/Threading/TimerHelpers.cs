@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 using System.Timers;
 using Timer = System.Timers.Timer;
@@ -12,10 +12,10 @@ namespace Com.Galnobex.Common.Threading;
 public static class TimerHelpers
 {
     /// <summary>
-    /// Static and unsynchronised; CallAfter entries are disposed on firing but never removed, so
-    /// the map grows by one per call.
+    /// Static and shared by all threads, hence the concurrent map; CallAfter entries are removed
+    /// and disposed on firing.
     /// </summary>
-    static readonly Dictionary<string, IDisposable> SingleCallTimers = new();
+    static readonly ConcurrentDictionary<string, IDisposable> SingleCallTimers = new();
 
     /// <summary>
     /// Helper method to make it easier to work with timers 
@@ -58,7 +58,8 @@ public static class TimerHelpers
         {
             // Dispose runs before the action, so an exception in the action still leaves the timer
             // disposed.
-            TimerHelpers.SingleCallTimers[timerId].Dispose();
+            TimerHelpers.SingleCallTimers.TryRemove(timerId, out var timer);
+            timer?.Dispose();
             action();
         };
         t.Start();

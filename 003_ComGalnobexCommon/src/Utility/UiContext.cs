@@ -110,8 +110,9 @@ public sealed class UiContext : IUiContext
         var timerId = Guid.NewGuid().ToString();
         CreateTimerAsync(msecs, (_, _) =>
         {
-            // The entry is added by the continuation below, which can in principle run after the
-            // first tick; a missing entry stops the debugger but the action still runs.
+            // The entry is added by the continuation below, which runs synchronously once the timer
+            // is created (on the UI thread, or at once on the caller's), so before the first tick;
+            // a missing entry stops the debugger but the action still runs.
             _callTimers.TryRemove(timerId, out var timer);
             if (timer == null)
             {
@@ -129,7 +130,7 @@ public sealed class UiContext : IUiContext
                 // has finished.
                 var timer = t.Result;
                 _callTimers.TryAdd(timerId, t.Result);
-            });
+            }, TaskContinuationOptions.ExecuteSynchronously);
     }
 
     /// <summary>
@@ -156,10 +157,16 @@ public sealed class UiContext : IUiContext
             var tcs = new TaskCompletionSource<T>();
             _ui.Post((_) =>
             {
-                var result = func();
-                // If func throws, SetResult is never reached and the returned task never
-                // completes.
-                tcs.SetResult(result);
+                try
+                {
+                    var result = func();
+                    tcs.SetResult(result);
+                }
+                catch (Exception ex)
+                {
+                    // A throwing func faults the returned task rather than leaving it pending.
+                    tcs.SetException(ex);
+                }
             }, null);
             return tcs.Task;
         }

@@ -14,8 +14,8 @@ namespace Com.Galnobex.Common.Web
     #region Static Methods
 
     public static IRestApiCallParameters NoTrace = new RestApiCallParameters { Trace = false };
-    public static IRestApiCallParameters ErrorOnlyTrace = new RestApiCallParameters { TraceErrorsOnly = false };
-    public static IRestApiCallParameters WithBreakOnError = new RestApiCallParameters { BreakOnError = false };
+    public static IRestApiCallParameters ErrorOnlyTrace = new RestApiCallParameters { TraceErrorsOnly = true };
+    public static IRestApiCallParameters WithBreakOnError = new RestApiCallParameters { BreakOnError = true };
     /// <summary>
     /// The default instance is a single shared object, so changing its settable properties affects
     /// every caller that uses Default.

@@ -492,7 +492,8 @@ namespace Com.Galnobex.Common.Web
 					headers,
 					prms.BreakOnError,
 					prms.Payload,
-					prms.PayloadType);
+					prms.PayloadType,
+					prms.Headers);
 				// The async call is blocked on here because this method already runs inside
 				// Task.Run. Failures come back wrapped in an AggregateException, which the catch
 				// below unwraps.
@@ -790,7 +791,7 @@ namespace Com.Galnobex.Common.Web
 					// allowing them to be examined and stay consistent with the API. Is kept optional, in case
 					// some circumstances need a real HTTP error code returned (Terminal errors).
 					var code = (HttpStatusCode) (_handleSoftFailureAsError
-						                             ? allOk
+						                             ? responseCode == HttpStatusCode.OK
 							                               ? 200
 							                               : (int) responseCode
 						                             : 200);

@@ -26,14 +26,18 @@ namespace Com.Galnobex.Common.Web
 			JsonConverter[] converters = null)
 		{
 			string converted = null;
-			// ReturnCode and Value are both just the status name, for example "OK" or "NotFound".
-			// No detail from the body is carried.
+			// ReturnCode is the status name, for example "OK" or "NotFound". Value is the status
+			// name on success and the error description from the body on failure.
 			var hdr = new ResponseHeader() { ReturnCode = status.ToString(), StatusCode = status, Value = status.ToString() };
 			if (hdr.Success)
 			{
 				// Body text is kept only on success. For a failed status, RawJson is null, so
 				// IsDataAvailable is false.
 				converted = rawJsonOrDesc;
+			}
+			else
+			{
+				hdr.Value = rawJsonOrDesc;
 			}
 
 			return new RestObjectResponse(hdr, converted, converters);
