@@ -3,6 +3,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 
+using Com.Galnobex.Common.Pattern;
+
 using Timer = System.Timers.Timer;
 
 namespace Com.Galnobex.Common.Threading;
@@ -66,8 +68,8 @@ public sealed class RestrictedRepeatTimer : IDisposable
     }
 
     /// <summary>
-    /// async void: an exception from either callback is caught here, as System.Timers does for a
-    /// plain handler, so it neither ends the process nor leaves _monitor at 1.
+    /// async void: an exception from either callback is caught and logged here, so it neither ends
+    /// the process nor leaves _monitor at 1.
     /// </summary>
     private async void OnElapsed(object sender, ElapsedEventArgs e)
     {
@@ -78,7 +80,7 @@ public sealed class RestrictedRepeatTimer : IDisposable
         // Applied once, on the first tick after an immediate start.
         if (_timeoutToApply > 0)
         {
-            _timer.Interval = _timeoutToApply;
+            _timer?.Interval = _timeoutToApply;
             _timeoutToApply = 0;
         }
 
@@ -93,8 +95,9 @@ public sealed class RestrictedRepeatTimer : IDisposable
                 await _taskCallback();
             }
         }
-        catch (Exception)
+        catch (Exception x)
         {
+            GenericLogger.Logger.ExceptionCallerLog(x, "Exception in timer callback");
         }
 
         Interlocked.Exchange(ref _monitor, 0);
