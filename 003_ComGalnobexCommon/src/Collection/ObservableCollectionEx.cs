@@ -270,6 +270,17 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
         }
     }
 
+    /// <summary>
+    /// With AutoUndo on, the first change takes the snapshot before the items change.
+    /// </summary>
+    private void MarkBeforeFirstChange()
+    {
+        if (AutoUndo && _undoState == null)
+        {
+            UndoMark();
+        }
+    }
+
     private void ReportReset() => OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
     private void ReportRemove(int originalIndex, T item) => OnCollectionChanged(
@@ -415,11 +426,7 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void ClearItems()
     {
-        // With AutoUndo on, the first change takes the snapshot before the items change.
-        if (AutoUndo && _undoState == null)
-        {
-            UndoMark();
-        }
+        MarkBeforeFirstChange();
         // Notifications are raised only after the base change, so handlers see the new contents.
         base.ClearItems();
         if (_suppress == 0)
@@ -433,11 +440,7 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void RemoveItem(int index)
     {
-        // With AutoUndo on, the first change takes the snapshot before the items change.
-        if (AutoUndo && _undoState == null)
-        {
-            UndoMark();
-        }
+        MarkBeforeFirstChange();
         // The item is read before removal because the Remove event must carry it with its former
         // index.
         T origItem = this[index];
@@ -452,11 +455,7 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void InsertItem(int index, T item)
     {
-        // With AutoUndo on, the first change takes the snapshot before the items change.
-        if (AutoUndo && _undoState == null)
-        {
-            UndoMark();
-        }
+        MarkBeforeFirstChange();
         base.InsertItem(index, item);
         if (_suppress == 0)
         {
@@ -468,11 +467,7 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <inheritdoc />
     protected override void SetItem(int index, T item)
     {
-        // With AutoUndo on, the first change takes the snapshot before the items change.
-        if (AutoUndo && _undoState == null)
-        {
-            UndoMark();
-        }
+        MarkBeforeFirstChange();
         var priorItem = this[index];
         base.SetItem(index, item);
         if (_suppress == 0)
@@ -490,11 +485,7 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <param name="newIndex">Destination index of the item.</param>
     protected virtual void MoveItem(int oldIndex, int newIndex)
     {
-        // With AutoUndo on, the first change takes the snapshot before the items change.
-        if (AutoUndo && _undoState == null)
-        {
-            UndoMark();
-        }
+        MarkBeforeFirstChange();
         var item = this[oldIndex];
 
         // The base members are called directly so the intermediate remove and insert raise no

@@ -196,8 +196,7 @@ public sealed class GalnobexPushService(IGalnobexLogger? logger = null) : IGalno
 
     public void Dispose()
     {
-        _timer?.Dispose();
-        _timer = null;
+        // CloseAsync disposes the timer as well as the client.
         CloseAsync();
     }
 

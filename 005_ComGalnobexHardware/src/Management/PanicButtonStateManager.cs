@@ -33,6 +33,9 @@ namespace Com.Galnobex.Hardware.Management
         /// </summary>
         private readonly List<ISerialPortOps> _ops = [];
 
+        /// <summary>A copy of <see cref="_ops"/>, taken under its lock.</summary>
+        private ISerialPortOps[] Connections { get { lock (_ops) return _ops.ToArray(); } }
+
         private PanicButtonState _currentState;
         private bool _isEnabled = true;
         /// <summary>
@@ -234,9 +237,7 @@ namespace Com.Galnobex.Hardware.Management
         {
             // Iterates over a copy, because a simulated error can raise PortError, which removes
             // entries from _ops.
-            ISerialPortOps[] items;
-            lock (_ops) items = _ops.ToArray();
-            items.ForEach(p => p.SimulateError());
+            Connections.ForEach(p => p.SimulateError());
         }
 
         public bool IsAvailable
@@ -268,13 +269,13 @@ namespace Com.Galnobex.Hardware.Management
             }
         }
 
-        public string? MainButtonId { get { lock (_ops) return _ops.FirstOrDefault()?.Identifier; } }
+        public string? MainButtonId => Connections.FirstOrDefault()?.Identifier;
 
         /// <summary>
         /// Only connections with an identifier are listed, so this list can be shorter than the
         /// number of connections.
         /// </summary>
-        public string[] AllButtonIds { get { lock (_ops) return _ops.Where(o => o.Identifier.HasValue(true)).Select(o => o.Identifier!).ToArray(); } }
+        public string[] AllButtonIds => Connections.Where(o => o.Identifier.HasValue(true)).Select(o => o.Identifier!).ToArray();
         public event EventHandler<PanicButtonStateChangeEventArgs>? StateChanged;
         public event EventHandler? IsAvailableChanged;
 
@@ -311,9 +312,7 @@ namespace Com.Galnobex.Hardware.Management
             var changesMade = false;
 
 
-            ISerialPortOps[] current;
-            lock (_ops) current = _ops.ToArray();
-            foreach (var o in current)
+            foreach (var o in Connections)
             {
                 var comPort = o.ComPort;
                 // A connection that still works keeps its port, and that port is taken out of the
@@ -366,17 +365,13 @@ namespace Com.Galnobex.Hardware.Management
 
         private void CheckIsAvailable()
         {
-            bool available;
-            lock (_ops) available = _ops.Any(p => p.IsOk);
-            IsAvailable = available;
+            IsAvailable = Connections.Any(p => p.IsOk);
         }
 
         private bool DoSend(string msg)
         {
             int count = 0;
-            ISerialPortOps[] items;
-            lock (_ops) items = _ops.ToArray();
-            foreach (var o in items)
+            foreach (var o in Connections)
             {
                 
                 // The message goes to every connection and does not stop at the first failure. The
