@@ -32,7 +32,7 @@ public sealed class LoIntegrationTests : IAsyncLifetime
     private Task<StandInServer.IntegrationCallback[]> ReportsAsync()
         => _http.GetFromJsonAsync<StandInServer.IntegrationCallback[]>(_server.BaseUrl + "/integration/callbacks");
 
-    /// <summary>The command line as LabOrderingEngine.StartBrowserInstance builds it (004 is not referenced here).</summary>
+    /// <summary>The command line as LabOrderingEngine.StartBrowserInstance builds it (DtAppCore is not referenced here).</summary>
     private static string LabOrderingCommandLine(string url, string callbackUrl, bool showControls, string title)
     {
         static string EscapeArg(string value)
