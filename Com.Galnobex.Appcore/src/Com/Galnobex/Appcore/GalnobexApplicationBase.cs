@@ -87,7 +87,7 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 		Parameters = Environment.GetCommandLineArgs()[1..];
 
 		// Create the main application window
-		MainWindow = new word_to_pdf_converter.MainWindow
+		MainWindow = new MainWindow
 		{
 			Title = ApplicationTitle
 		};

@@ -1,7 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
-namespace word_to_pdf_converter;
+namespace Com.Galnobex.Appcore;
 
 public sealed partial class MainWindow : Window
 {
