@@ -333,11 +333,11 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 	/// </summary>
 	protected abstract string IconAssetPath { get; }
 
-	private const uint WmSessionChange = 0x02B1;
+	private const uint WmSessionChange = (uint)WndMsg.WM_WTSSESSION_CHANGE;
 	/// <summary>
 	/// Lies in the WM_USER range (0x0400 to 0x7FFF) reserved for private window messages.
 	/// </summary>
-	private const uint WmTrayNotification = 0x5700;
+	private const uint WmTrayNotification = (uint)WndMsg.NI_CALLBACK;
 
 	/// <summary>
 	/// Keeps loaded tray icons so repeated icon changes can reuse them.
