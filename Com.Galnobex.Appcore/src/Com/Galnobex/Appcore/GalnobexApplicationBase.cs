@@ -104,10 +104,10 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 		// Repeat as requested by derived classes
 		var vm = _vm = OnRequestMainViewModel();
 		// Returning null here is what puts the app into hidden mode.
-		var p = OnRequestWindowContent(vm);
-		if (p != null)
+		var page = OnRequestWindowContent(vm);
+		if (page != null)
 		{
-			p.DataContext = vm;
+			page.DataContext = vm;
 		}
 		else
 		{
@@ -188,7 +188,7 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 		// If in hidden mode don't assign content and show main window
 		if (_hiddenMode == false)
 		{
-			MainWindow.Content = p;
+			MainWindow.Content = page;
 			MainWindow.Activate();
 		}
 		else
