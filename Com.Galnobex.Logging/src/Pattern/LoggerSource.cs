@@ -503,13 +503,13 @@ namespace Com.Galnobex.Logging.Pattern
         {
             // Each call adds one more file appender to the logger, which appends to any existing
             // file under logRoot.
-            var rfa = new FileAppender()
+            var fileAppender = new FileAppender()
             {
                 File = logRoot.SafeCombinePath(@"log\galnobex-app-log.txt"),
                 AppendToFile = true,
                 Layout = new log4net.Layout.PatternLayout("%date [%thread]\t%level\t| %message%newline")
             };
-            ((log4net.Repository.Hierarchy.Logger)Log.Logger).AddAppender(rfa);
+            ((log4net.Repository.Hierarchy.Logger)Log.Logger).AddAppender(fileAppender);
         }
 
         /// <summary>
