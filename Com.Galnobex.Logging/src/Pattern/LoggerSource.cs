@@ -588,7 +588,7 @@ namespace Com.Galnobex.Logging.Pattern
 
         private readonly ResettableExec _addLog = ResettableExec.Create(150);
         private readonly ConcurrentQueue<IGalnobexLog> _pendingLogs = new();
-        private readonly ReentrancyGuard _g = new();
+        private readonly ReentrancyGuard _dumpLogsGuard = new();
         private void SendToDisplay(LoggerLevel level, string formatString, params object[] prms)
         {
             if (!DisplayLogsEnabled)
@@ -617,8 +617,8 @@ namespace Com.Galnobex.Logging.Pattern
         {
             // A null result from Enter means this call does not drain the queue. Entries left in
             // it are picked up by a later dump.
-            using var gEnter = _g.Enter();
-            if (gEnter == null)
+            using var guardEntry = _dumpLogsGuard.Enter();
+            if (guardEntry == null)
                 return;
 
             // The queue is drained into a local list before the UI call, so each entry is taken
