@@ -475,8 +475,7 @@ namespace Com.Galnobex.Logging.Pattern
                 return message;
 
             var telemetryPrefix = GetTelemetryPrefix();
-            var fullLog = telemetryPrefix + "/" + message;
-            return fullLog;
+            return telemetryPrefix + "/" + message;
         }
 
         private string GetTelemetryPrefix()
@@ -571,7 +570,7 @@ namespace Com.Galnobex.Logging.Pattern
         public string GetLogsAsString()
         {
             var sb = new StringBuilder();
-            var dispOut = DisplayLogs?.Aggregate(sb,
+            DisplayLogs?.Aggregate(sb,
                 (store, next) => store.AppendLine(next.ToString()));
 
             return sb.ToString();
