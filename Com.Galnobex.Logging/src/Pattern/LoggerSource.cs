@@ -452,7 +452,7 @@ namespace Com.Galnobex.Logging.Pattern
             action.Invoke();
             // A tick is 100 ns, so 10000 ticks make one millisecond. For example, 25000 ticks is
             // reported as 2.5000ms.
-            var elapsed = stopwatch.Elapsed.Ticks / 10000.0;
+            var elapsed = stopwatch.Elapsed.Ticks / (double)TimeSpan.TicksPerMillisecond;
             InfoCallerLog($"{logString} took {elapsed:F4}ms", caller);
         }
 
@@ -460,7 +460,7 @@ namespace Com.Galnobex.Logging.Pattern
         {
             var stopwatch = Stopwatch.StartNew();
             var result = func.Invoke();
-            var elapsed = stopwatch.Elapsed.Ticks / 10000.0;
+            var elapsed = stopwatch.Elapsed.Ticks / (double)TimeSpan.TicksPerMillisecond;
             InfoCallerLog($"{logString} took {elapsed:F4}ms", caller);
             return result;
         }
