@@ -5,7 +5,6 @@ using Com.Galnobex.Logging.Interfaces.Pattern;
 using Com.Galnobex.Logging.Pattern;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
-using LoggerLevel = Com.Galnobex.Logging.Definitions.LoggerLevel;
 
 namespace Com.Galnobex.Logging.Controls
 {

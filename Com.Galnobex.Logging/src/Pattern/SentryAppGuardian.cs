@@ -4,7 +4,6 @@ using Com.Galnobex.Common.Utility;
 using Com.Galnobex.Logging.Definitions;
 using Com.Galnobex.Logging.Interfaces.Pattern;
 using Sentry;
-using LoggerLevel = Com.Galnobex.Logging.Definitions.LoggerLevel;
 
 namespace Com.Galnobex.Logging.Pattern
 {
