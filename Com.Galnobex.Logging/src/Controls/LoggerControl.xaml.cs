@@ -23,9 +23,9 @@ namespace Com.Galnobex.Logging.Controls
     private void ButtonBase_OnClick ( object sender , RoutedEventArgs e )
     {
       // With no entries there is nothing to scroll to.
-      var re = ViewModel.DisplayLogs?.LastOrDefault ();
-      if ( re != null )
-        _itemsControl.ScrollIntoView ( re );
+      var lastLog = ViewModel.DisplayLogs?.LastOrDefault ();
+      if ( lastLog != null )
+        _itemsControl.ScrollIntoView ( lastLog );
     }
 
     private void Grid_OnDoubleTapped ( object sender , DoubleTappedRoutedEventArgs e )
@@ -34,10 +34,10 @@ namespace Com.Galnobex.Logging.Controls
       if ( e.OriginalSource is not FrameworkElement f )
         return;
 
-      if ( f.DataContext is not IGalnobexLog mlog )
+      if ( f.DataContext is not IGalnobexLog log )
         return;
       
-      mlog.Message.SendToClipboard ();
+      log.Message.SendToClipboard ();
     }
   }
 }
