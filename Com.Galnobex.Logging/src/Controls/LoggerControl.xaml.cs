@@ -5,7 +5,6 @@ using Com.Galnobex.Logging.Interfaces.Pattern;
 using Com.Galnobex.Logging.Pattern;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
-using LoggerLevel = Com.Galnobex.Logging.Definitions.LoggerLevel;
 
 namespace Com.Galnobex.Logging.Controls
 {
@@ -24,9 +23,9 @@ namespace Com.Galnobex.Logging.Controls
     private void ButtonBase_OnClick ( object sender , RoutedEventArgs e )
     {
       // With no entries there is nothing to scroll to.
-      var re = ViewModel.DisplayLogs?.LastOrDefault ();
-      if ( re != null )
-        _itemsControl.ScrollIntoView ( re );
+      var lastLog = ViewModel.DisplayLogs?.LastOrDefault ();
+      if ( lastLog != null )
+        _itemsControl.ScrollIntoView ( lastLog );
     }
 
     private void Grid_OnDoubleTapped ( object sender , DoubleTappedRoutedEventArgs e )
@@ -35,10 +34,10 @@ namespace Com.Galnobex.Logging.Controls
       if ( e.OriginalSource is not FrameworkElement f )
         return;
 
-      if ( f.DataContext is not IGalnobexLog mlog )
+      if ( f.DataContext is not IGalnobexLog log )
         return;
       
-      mlog.Message.SendToClipboard ();
+      log.Message.SendToClipboard ();
     }
   }
 }

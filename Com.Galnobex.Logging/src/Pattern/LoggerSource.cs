@@ -452,7 +452,7 @@ namespace Com.Galnobex.Logging.Pattern
             action.Invoke();
             // A tick is 100 ns, so 10000 ticks make one millisecond. For example, 25000 ticks is
             // reported as 2.5000ms.
-            var elapsed = stopwatch.Elapsed.Ticks / 10000.0;
+            var elapsed = stopwatch.Elapsed.Ticks / (double)TimeSpan.TicksPerMillisecond;
             InfoCallerLog($"{logString} took {elapsed:F4}ms", caller);
         }
 
@@ -460,7 +460,7 @@ namespace Com.Galnobex.Logging.Pattern
         {
             var stopwatch = Stopwatch.StartNew();
             var result = func.Invoke();
-            var elapsed = stopwatch.Elapsed.Ticks / 10000.0;
+            var elapsed = stopwatch.Elapsed.Ticks / (double)TimeSpan.TicksPerMillisecond;
             InfoCallerLog($"{logString} took {elapsed:F4}ms", caller);
             return result;
         }
@@ -475,8 +475,7 @@ namespace Com.Galnobex.Logging.Pattern
                 return message;
 
             var telemetryPrefix = GetTelemetryPrefix();
-            var fullLog = telemetryPrefix + "/" + message;
-            return fullLog;
+            return telemetryPrefix + "/" + message;
         }
 
         private string GetTelemetryPrefix()
@@ -503,13 +502,13 @@ namespace Com.Galnobex.Logging.Pattern
         {
             // Each call adds one more file appender to the logger, which appends to any existing
             // file under logRoot.
-            var rfa = new FileAppender()
+            var fileAppender = new FileAppender()
             {
                 File = logRoot.SafeCombinePath(@"log\galnobex-app-log.txt"),
                 AppendToFile = true,
                 Layout = new log4net.Layout.PatternLayout("%date [%thread]\t%level\t| %message%newline")
             };
-            ((log4net.Repository.Hierarchy.Logger)Log.Logger).AddAppender(rfa);
+            ((log4net.Repository.Hierarchy.Logger)Log.Logger).AddAppender(fileAppender);
         }
 
         /// <summary>
@@ -571,7 +570,7 @@ namespace Com.Galnobex.Logging.Pattern
         public string GetLogsAsString()
         {
             var sb = new StringBuilder();
-            var dispOut = DisplayLogs?.Aggregate(sb,
+            DisplayLogs?.Aggregate(sb,
                 (store, next) => store.AppendLine(next.ToString()));
 
             return sb.ToString();
@@ -588,7 +587,7 @@ namespace Com.Galnobex.Logging.Pattern
 
         private readonly ResettableExec _addLog = ResettableExec.Create(150);
         private readonly ConcurrentQueue<IGalnobexLog> _pendingLogs = new();
-        private readonly ReentrancyGuard _g = new();
+        private readonly ReentrancyGuard _dumpLogsGuard = new();
         private void SendToDisplay(LoggerLevel level, string formatString, params object[] prms)
         {
             if (!DisplayLogsEnabled)
@@ -617,8 +616,8 @@ namespace Com.Galnobex.Logging.Pattern
         {
             // A null result from Enter means this call does not drain the queue. Entries left in
             // it are picked up by a later dump.
-            using var gEnter = _g.Enter();
-            if (gEnter == null)
+            using var guardEntry = _dumpLogsGuard.Enter();
+            if (guardEntry == null)
                 return;
 
             // The queue is drained into a local list before the UI call, so each entry is taken
