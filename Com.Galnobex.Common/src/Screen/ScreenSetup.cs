@@ -47,7 +47,7 @@ public class ScreenSetup : IScreenSetup
     /// Gets the primary screen, if any.
     /// </summary>
     public ScreenDetails? PrimaryScreen =>
-        AllScreens.FirstOrDefault(s => s.Primary) ?? null;
+        AllScreens.FirstOrDefault(s => s.Primary);
 
     // ReSharper disable once InconsistentNaming
     /// <summary>
@@ -137,22 +137,19 @@ public class ScreenSetup : IScreenSetup
         // before the loop below reads it.
         PInvoke.EnumDisplayMonitors(default, null, EnumProc, new LPARAM(0));
 
-        // With no monitor there are no screens and the factor is unused. Despite its name, this
-        // holds the smallest factor.
-        var maxScalingFactor = RawScreenData.Count > 0 ? RawScreenData.Min(static t => t.Item4) : 1.0;
+        // With no monitor there are no screens and the factor is unused.
+        var minScalingFactor = RawScreenData.Count > 0 ? RawScreenData.Min(static t => t.sclFactor) : 1.0;
 
         var displayPaths = QueryDisplayConfigHelper.GetAvailableAdapterData();
         var pathsCount = displayPaths?.Length ?? 0;
 
         for (var i = 0; i < RawScreenData.Count; i++)
         {
-            var (dev, dm, prim, sclFactor) = RawScreenData[i];
-            var mon = dev;
-            var maxScalingFactorTarget = maxScalingFactor;
+            var (mon, dev, prim, sclFactor) = RawScreenData[i];
 
             var monitor = mon.monitorInfo.rcMonitor;
             var workArea = mon.monitorInfo.rcWork;
-            var devName = RawScreenData[i].Item1.szDevice.ToString();
+            var devName = mon.szDevice.ToString();
 
             // try to convert to a nicer looking monitor name
             var extractedMonitorNo = devName.ExtractInteger();
@@ -168,12 +165,12 @@ public class ScreenSetup : IScreenSetup
                 devName, 
                 new IntRect(monitor.left, monitor.top, monitor.Width, monitor.Height), 
                 new IntRect(workArea.left, workArea.top, workArea.Width, workArea.Height), 
-                new IntRect((int)(monitor.left*maxScalingFactorTarget), (int)(monitor.top*maxScalingFactorTarget), (int)(monitor.Width*sclFactor), (int)(monitor.Height*sclFactor)), 
-                new IntRect((int)(workArea.left*maxScalingFactorTarget), (int)(workArea.top*maxScalingFactorTarget), (int)(workArea.Width*sclFactor), (int)(workArea.Height*sclFactor)), 
+                new IntRect((int)(monitor.left*minScalingFactor), (int)(monitor.top*minScalingFactor), (int)(monitor.Width*sclFactor), (int)(monitor.Height*sclFactor)), 
+                new IntRect((int)(workArea.left*minScalingFactor), (int)(workArea.top*minScalingFactor), (int)(workArea.Width*sclFactor), (int)(workArea.Height*sclFactor)), 
                 new IntSize(monitor.Width, monitor.Height),
-                new IntSize((int)dm.dmPelsWidth, (int)dm.dmPelsHeight), 
+                new IntSize((int)dev.dmPelsWidth, (int)dev.dmPelsHeight), 
                 sclFactor,
-                RawScreenData[i].Item3, (int)dm.dmDisplayFrequency);
+                prim, (int)dev.dmDisplayFrequency);
 
             InternalAllScreens.Add(sd);
         }
