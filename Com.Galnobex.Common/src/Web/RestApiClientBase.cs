@@ -21,12 +21,12 @@ namespace Com.Galnobex.Common.Web
 	/// </summary>
 	[SuppressMessage("ReSharper", "AnnotateMethodParameter")]
 	public abstract class RestApiClientBase :
-		Utility.NotifiableBase,
+		NotifiableBase,
 		Interfaces.Web.IRestApiClient
 	{
 		private bool _started;
 		private readonly bool _handleSoftFailureAsError;
-		private Lazy<HttpClient> _client1 = new Lazy<HttpClient>();
+		private Lazy<HttpClient> _client = new Lazy<HttpClient>();
 		private string _macAddress;
 		private GenericStatusIndicator _connectionStatus = GenericStatusIndicator.Undefined;
 		private bool _simulatedNetworkAvailability = true;
@@ -67,14 +67,14 @@ namespace Com.Galnobex.Common.Web
 		{
 			// Only a client that was actually created is disposed. A Lazy that was never used
 			// holds nothing to release.
-			if (_client1.IsValueCreated)
+			if (_client.IsValueCreated)
 			{
-				_client1.Value.Dispose();
+				_client.Value.Dispose();
 			}
 
 			// The client is built on first use. Changing credentials therefore takes effect on the
 			// next call, and a call already using the old client may see it disposed.
-			_client1 = new Lazy<HttpClient>(() => CreateClient(username, password));
+			_client = new Lazy<HttpClient>(() => CreateClient(username, password));
 		}
 
 		/// <summary>
@@ -430,21 +430,21 @@ namespace Com.Galnobex.Common.Web
 				return nullResult;
 			}
 
-			var tt = TraceType.None;
+			var traceType = TraceType.None;
 			if (prms.Trace)
 			{
-				tt = TraceType.All;
+				traceType = TraceType.All;
 			}
 
 			// TraceErrorsOnly overrides Trace because it is checked last.
 			if (prms.TraceErrorsOnly)
 			{
-				tt = TraceType.Errors;
+				traceType = TraceType.Errors;
 			}
 
 			// The token given to Task.Run stops the work only if it is cancelled before the task
 			// starts. After that, RetrieveObjectFunc checks it between steps.
-			return Task.Run(() => RetrieveObjectFunc(tt, idRef, uriFragment, method, prms, ct, headers), ct);
+			return Task.Run(() => RetrieveObjectFunc(traceType, idRef, uriFragment, method, prms, ct, headers), ct);
 		}
 
 		// ReSharper disable once TooManyDependencies
@@ -478,13 +478,12 @@ namespace Com.Galnobex.Common.Web
 			var loops = prms.MaxTryCount;
 			var attempt = 1;
 			Interfaces.Web.IRestApiResponse errResult = null;
-			var ii = idRef;
 
 			(string result, HttpStatusCode code, string fullUri) CallWrap()
 			{
 				var t = CallWithResponse(
 					traceType,
-					ii,
+					idRef,
 					uriFragment,
 					method,
 					prms.ContentPairsGetter,
@@ -513,7 +512,7 @@ namespace Com.Galnobex.Common.Web
 					{
 						// This is deliberately a cancellation-type exception. The catch treats it
 						// like a timeout, so the debug path ends all retries after one attempt.
-						throw new TaskCanceledException(ii + " - Debug failure");
+						throw new TaskCanceledException(idRef + " - Debug failure");
 					}
 
 					if (ct.IsCancellationRequested)
@@ -545,8 +544,8 @@ namespace Com.Galnobex.Common.Web
 					}
 
 					// Test if the supplied call action wishes to abort further attempts
-					var yy = result.Header.Success;
-					if (yy && prms.PostReturnDelay > 0)
+					var success = result.Header.Success;
+					if (success && prms.PostReturnDelay > 0)
 					{
 						Thread.Sleep(prms.PostReturnDelay);
 					}
@@ -559,11 +558,11 @@ namespace Com.Galnobex.Common.Web
 						loops = 0;
 					}
 
-					if (!yy)
+					if (!success)
 					{
 						var reasonCode = result.Header.ReturnCode;
 						_logger?.ErrorCallerLog(
-							$"{ii} bad status returned: {result.Header.Value}\n" +
+							$"{idRef} bad status returned: {result.Header.Value}\n" +
 							$"Server-code: {reasonCode}\n" +
 							$"Original call: '{callResult.fullUri}'\n" +
 							$"Original call time: {start:G} (Duration: {elapsed.ElapsedMilliseconds}ms)");
@@ -593,7 +592,7 @@ namespace Com.Galnobex.Common.Web
 
 					_logger?.ExceptionCallerLog(
 						exc,
-						$"{ii}: Exception occurred.\n" +
+						$"{idRef}: Exception occurred.\n" +
 						$"Original call: '{callResult.fullUri}'");
 
 					errResult = new RestObjectResponse(
@@ -612,7 +611,7 @@ namespace Com.Galnobex.Common.Web
 				{
 					_logger?.ConditionalInfoCallerLog(
 						traceType == TraceType.All,
-						$"{ii} retrying in {prms.RetryTimeout}ms. Attempt {attempt} of {prms.MaxTryCount}");
+						$"{idRef} retrying in {prms.RetryTimeout}ms. Attempt {attempt} of {prms.MaxTryCount}");
 					Thread.Sleep(prms.RetryTimeout);
 					attempt++;
 				}
@@ -706,7 +705,7 @@ namespace Com.Galnobex.Common.Web
 				// for every later request on that client, not just this one.
 				if ((expHeaders?.SafeCount() ?? 0) > 0)
 				{
-					var clientHeaders = _client1.Value.DefaultRequestHeaders;
+					var clientHeaders = _client.Value.DefaultRequestHeaders;
 					expHeaders.ForEach(
 						p =>
 						{
@@ -716,17 +715,17 @@ namespace Com.Galnobex.Common.Web
 				}
 
 				// Do the call
-				var s = Stopwatch.StartNew();
+				var stopwatch = Stopwatch.StartNew();
 				if (method == HttpMethod.Put)
 				{
-					resp = await _client1.Value.PutAsync(fullUri, content)
+					resp = await _client.Value.PutAsync(fullUri, content)
 					                     .ConfigureAwait(false);
 				}
 				else
 				{
 					if (method == HttpMethod.Post)
 					{
-						resp = await _client1.Value.PostAsync(
+						resp = await _client.Value.PostAsync(
 								          fullUri,
 								          content)
 						                     .ConfigureAwait(false);
@@ -737,7 +736,7 @@ namespace Com.Galnobex.Common.Web
 						{
 							try
 							{
-								resp = await _client1.Value.GetAsync(fullUri)
+								resp = await _client.Value.GetAsync(fullUri)
 								                     .ConfigureAwait(false);
 							}
 							catch (Exception exc)
@@ -748,7 +747,7 @@ namespace Com.Galnobex.Common.Web
 						}
 						else if(method == HttpMethod.Delete)
 						{
-							resp = await _client1.Value.DeleteAsync(fullUri)
+							resp = await _client.Value.DeleteAsync(fullUri)
 							                     .ConfigureAwait(false);
 						}
 						else
@@ -786,15 +785,15 @@ namespace Com.Galnobex.Common.Web
 					                       .ConfigureAwait(false);
 					_logger?.ConditionalTraceCallerLog(
 						traceType == TraceType.All,
-						$"{logPrefix} - HTTP result has been read - elapsed={s.ElapsedMilliseconds} msecs");
+						$"{logPrefix} - HTTP result has been read - elapsed={stopwatch.ElapsedMilliseconds} msecs");
 					// Non-success codes (i.e. bad request) are tramsferred back as a success result code,
 					// allowing them to be examined and stay consistent with the API. Is kept optional, in case
 					// some circumstances need a real HTTP error code returned (Terminal errors).
-					var code = (HttpStatusCode) (_handleSoftFailureAsError
-						                             ? responseCode == HttpStatusCode.OK
-							                               ? 200
-							                               : (int) responseCode
-						                             : 200);
+					var code = _handleSoftFailureAsError
+						           ? responseCode == HttpStatusCode.OK
+							             ? HttpStatusCode.OK
+							             : responseCode
+						           : HttpStatusCode.OK;
 					// An empty body falls back to the reason phrase and the real status. A 200
 					// with no body therefore still reports OK.
 					return result.HasValue(true)
@@ -805,7 +804,7 @@ namespace Com.Galnobex.Common.Web
 				// Error handling
 				_logger?.ConditionalTraceCallerLog(
 					traceType == TraceType.All,
-					$"{logPrefix} - HTTP method has returned errored - elapsed={s.ElapsedMilliseconds} msecs");
+					$"{logPrefix} - HTTP method has returned errored - elapsed={stopwatch.ElapsedMilliseconds} msecs");
 
 				return (resp.ReasonPhrase, resp.StatusCode, fullUriString);
 			}
