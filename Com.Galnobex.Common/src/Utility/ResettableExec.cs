@@ -23,8 +23,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <returns>An instance of <see cref="ResettableExec"/>.</returns>
 		public static ResettableExec Create(int msecTimeout)
 		{
-			ResettableExec r = new ResettableExec(msecTimeout, false);
-			return r;
+			return new ResettableExec(msecTimeout, false);
 		}
 		
 		/// <summary>

@@ -46,8 +46,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <returns>An instance of <see cref="ResettableExecWithState{T}"/>.</returns>
 		public static ResettableExecWithState<T> Create(int msecTimeout)
 		{
-			ResettableExecWithState<T> r = new ResettableExecWithState<T>(msecTimeout, false);
-			return r;
+			return new ResettableExecWithState<T>(msecTimeout, false);
 		}
 		
 		/// <summary>
@@ -57,8 +56,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <returns>An instance of <see cref="ResettableExecWithState{T}"/>.</returns>
 		public static ResettableExecWithState<T> CreateForDispatcher(int msecTimeout)
 		{
-			ResettableExecWithState<T> instance = new ResettableExecWithState<T>(msecTimeout, true);
-			return instance;
+			return new ResettableExecWithState<T>(msecTimeout, true);
 		}
 
 		/// <summary>

@@ -128,7 +128,6 @@ public sealed class UiContext : IUiContext
             {
                 // Reading Result blocks no one here since the continuation only runs once the task
                 // has finished.
-                var timer = t.Result;
                 _callTimers.TryAdd(timerId, t.Result);
             }, TaskContinuationOptions.ExecuteSynchronously);
     }

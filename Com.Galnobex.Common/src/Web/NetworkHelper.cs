@@ -61,9 +61,7 @@ namespace Com.Galnobex.Common.Web
 			{
 				var physicalAddress = ni.GetPhysicalAddress();
 
-				var mac = string.Join("-", physicalAddress.GetAddressBytes().Select(b => b.ToString("X2")));
-
-				return mac;
+				return string.Join("-", physicalAddress.GetAddressBytes().Select(b => b.ToString("X2")));
 			}
 
 			return null;
