@@ -15,7 +15,7 @@ namespace Com.Galnobex.Common.Utility
 	public class ResettableExecWithState<T> : IDisposable
 	{
 		private DispatcherTimer _timer;
-		private System.Timers.Timer _tt;
+		private System.Timers.Timer _systemTimer;
 		private readonly int _timeout;
 		private Action<T> _action;
 		private T _lastState;
@@ -125,8 +125,8 @@ namespace Com.Galnobex.Common.Utility
 			_disposed = true;
 			_timer?.Stop();
 			_timer = null;
-			_tt?.Dispose();
-			_tt = null;
+			_systemTimer?.Dispose();
+			_systemTimer = null;
 		}
 
 		/// <summary>
@@ -148,7 +148,7 @@ namespace Com.Galnobex.Common.Utility
 			_timer?.Stop();
 		}
 		
-		private void TtOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
+		private void SystemTimerOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			Interlocked.Exchange(ref _attemptedTripCount, 0);
 			// One-shot timer (AutoReset false): released before the action so a trigger inside the
@@ -162,18 +162,18 @@ namespace Com.Galnobex.Common.Utility
 		{
 			KillTimer();
 			// Each restart builds a new timer, so the wait is measured from the last state change.
-			_tt = new System.Timers.Timer(_timeout) {AutoReset = false};
-			_tt.Elapsed += TtOnElapsed;
-			_tt.Start();
+			_systemTimer = new System.Timers.Timer(_timeout) {AutoReset = false};
+			_systemTimer.Elapsed += SystemTimerOnElapsed;
+			_systemTimer.Start();
 		}
 
 		private void KillTimer()
 		{
-			if (_tt != null)
+			if (_systemTimer != null)
 			{
-				_tt.Elapsed -= TtOnElapsed;
-				_tt.Dispose();
-				_tt = null;
+				_systemTimer.Elapsed -= SystemTimerOnElapsed;
+				_systemTimer.Dispose();
+				_systemTimer = null;
 			}
 		}
 	}
