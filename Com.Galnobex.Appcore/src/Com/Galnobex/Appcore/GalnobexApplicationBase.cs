@@ -223,7 +223,7 @@ public abstract class GalnobexApplicationBase : Application, IAppOperations
 	/// <param name="msg">Message</param>
 	/// <param name="wParam">First param</param>
 	/// <param name="lParam">2nd param</param>
-	private (bool cont, nint res) WndCallback(nint hwnd, uint msg, nint wParam, nint lParam)
+	private (bool handled, nint res) WndCallback(nint hwnd, uint msg, nint wParam, nint lParam)
 	{	
 		switch (msg)
 		{
