@@ -32,7 +32,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <param name="propertyName">The calling item's name (resolved automatically as you are not passing it in!). When using from something that implements INotify  on field level, put this call there.</param>
 		/// <param name="additionalNames">Additional names to notify change</param>
 		/// <returns>True if we needed to notify, false if no change occured</returns>
-		public bool ChangeAndNotifyWithAction<T>(ref T toChange, T newValue, System.Action action, [CallerMemberName] string propertyName = null, params string[] additionalNames)
+		public bool ChangeAndNotifyWithAction<T>(ref T toChange, T newValue, Action action, [CallerMemberName] string propertyName = null, params string[] additionalNames)
 		{
 			// Reference types are compared by reference here, so an equal but distinct string
 			// still counts as a change.

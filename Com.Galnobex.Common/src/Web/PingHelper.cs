@@ -19,7 +19,7 @@ namespace Com.Galnobex.Common.Web
 				// alternatives is a params array, so it is empty rather than null when none are
 				// passed.
 				int alts = alternatives.Length;
-				var list = new System.Collections.Generic.List<string> { host };
+				var list = new List<string> { host };
 
 				if (alts > 0)
 					list.AddRange(alternatives);
@@ -52,7 +52,7 @@ namespace Com.Galnobex.Common.Web
 					{
 						reply = await p.SendPingAsync(destination);
 					}
-					catch (System.Exception ex)
+					catch (Exception ex)
 					{
 						GenericLogger.Logger.ExceptionCallerLog(ex, "Exception while attempting Ping");
 					}
