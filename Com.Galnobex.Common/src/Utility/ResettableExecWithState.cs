@@ -15,7 +15,7 @@ namespace Com.Galnobex.Common.Utility
 	public class ResettableExecWithState<T> : IDisposable
 	{
 		private DispatcherTimer _timer;
-		private System.Timers.Timer _tt;
+		private System.Timers.Timer _systemTimer;
 		private readonly int _timeout;
 		private Action<T> _action;
 		private T _lastState;
@@ -46,8 +46,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <returns>An instance of <see cref="ResettableExecWithState{T}"/>.</returns>
 		public static ResettableExecWithState<T> Create(int msecTimeout)
 		{
-			ResettableExecWithState<T> r = new ResettableExecWithState<T>(msecTimeout, false);
-			return r;
+			return new ResettableExecWithState<T>(msecTimeout, false);
 		}
 		
 		/// <summary>
@@ -57,8 +56,7 @@ namespace Com.Galnobex.Common.Utility
 		/// <returns>An instance of <see cref="ResettableExecWithState{T}"/>.</returns>
 		public static ResettableExecWithState<T> CreateForDispatcher(int msecTimeout)
 		{
-			ResettableExecWithState<T> instance = new ResettableExecWithState<T>(msecTimeout, true);
-			return instance;
+			return new ResettableExecWithState<T>(msecTimeout, true);
 		}
 
 		/// <summary>
@@ -127,8 +125,8 @@ namespace Com.Galnobex.Common.Utility
 			_disposed = true;
 			_timer?.Stop();
 			_timer = null;
-			_tt?.Dispose();
-			_tt = null;
+			_systemTimer?.Dispose();
+			_systemTimer = null;
 		}
 
 		/// <summary>
@@ -150,7 +148,7 @@ namespace Com.Galnobex.Common.Utility
 			_timer?.Stop();
 		}
 		
-		private void TtOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
+		private void SystemTimerOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			Interlocked.Exchange(ref _attemptedTripCount, 0);
 			// One-shot timer (AutoReset false): released before the action so a trigger inside the
@@ -164,18 +162,18 @@ namespace Com.Galnobex.Common.Utility
 		{
 			KillTimer();
 			// Each restart builds a new timer, so the wait is measured from the last state change.
-			_tt = new System.Timers.Timer(_timeout) {AutoReset = false};
-			_tt.Elapsed += TtOnElapsed;
-			_tt.Start();
+			_systemTimer = new System.Timers.Timer(_timeout) {AutoReset = false};
+			_systemTimer.Elapsed += SystemTimerOnElapsed;
+			_systemTimer.Start();
 		}
 
 		private void KillTimer()
 		{
-			if (_tt != null)
+			if (_systemTimer != null)
 			{
-				_tt.Elapsed -= TtOnElapsed;
-				_tt.Dispose();
-				_tt = null;
+				_systemTimer.Elapsed -= SystemTimerOnElapsed;
+				_systemTimer.Dispose();
+				_systemTimer = null;
 			}
 		}
 	}
