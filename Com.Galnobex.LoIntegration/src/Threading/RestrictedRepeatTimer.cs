@@ -63,9 +63,9 @@ namespace Com.Galnobex.LoIntegration.Threading
 		private async void OnElapsed(object sender, ElapsedEventArgs e)
 		{
 			// Ticks arriving while a callback is still running are dropped, not queued.
-			int interlessedValue = Interlocked.CompareExchange(ref _monitor, 1, 0);
+			int interlockedValue = Interlocked.CompareExchange(ref _monitor, 1, 0);
 
-			if (interlessedValue == 1)
+			if (interlockedValue == 1)
 				return;
 
 			if (_timeoutToApply > 0)
