@@ -19,7 +19,7 @@ namespace Com.Galnobex.LoIntegration.Web
 	/// </summary>
 	public class WebPageLoader : NotifiableBase, IWebPageLoader
 	{
-		private readonly WebBrowser _b;
+		private readonly WebBrowser _browser;
 		private string _currentHtml;
 		private UrlEventArgs _lastArgs;
 		private readonly IGalnobexLogger _logger;
@@ -40,29 +40,29 @@ namespace Com.Galnobex.LoIntegration.Web
 		public WebPageLoader(WebBrowser browserControl, IGalnobexLogger logger)
 		{
 			_logger = logger;
-			_b = browserControl;
-			_b.ScriptErrorsSuppressed = true;
+			_browser = browserControl;
+			_browser.ScriptErrorsSuppressed = true;
 			// DocumentCompleted fires once per frame and once for the top document, so ReadyState
 			// is used to tell a frame finishing (Interactive) from the whole page finishing
 			// (Complete).
-			_b.DocumentCompleted += (sender, args) =>
+			_browser.DocumentCompleted += (sender, args) =>
 			{
-				switch (_b.ReadyState)
+				switch (_browser.ReadyState)
 				{
 					case WebBrowserReadyState.Interactive:
 						// Frame loads carry no frame list, and the HTML is that frame's body only;
 						// it is null when no direct child frame has this exact URL.
-						FrameLoaded.TryFire(this, new UrlEventArgs(null, new WebBrowserPageDetails(args.Url.ToString(), HtmlFromFrameUrl(args.Url, _b.Document?.Window))));
+						FrameLoaded.TryFire(this, new UrlEventArgs(null, new WebBrowserPageDetails(args.Url.ToString(), HtmlFromFrameUrl(args.Url, _browser.Document?.Window))));
 						break;
 
 					case WebBrowserReadyState.Complete:
 						// Cleared first so a Complete with no window URL leaves no details from
 						// the previous page behind.
 						_lastArgs = null;
-						HtmlWindow w = _b.Document?.Window;
+						HtmlWindow w = _browser.Document?.Window;
 						if (w?.Url != null)
 						{
-							CurrentHtml = _b.DocumentText;
+							CurrentHtml = _browser.DocumentText;
 							WebBrowserPageDetails main = new WebBrowserPageDetails(w.Url?.AbsoluteUri, GetDocHtml(w));
 							WebBrowserPageDetails[] frames = w.Frames?.Cast<HtmlWindow>()
 								.Select(w => new WebBrowserPageDetails(w.Url?.AbsoluteUri, GetDocHtml(w))).ToArray();
@@ -84,7 +84,7 @@ namespace Com.Galnobex.LoIntegration.Web
 			try
 			{
 				if (!string.IsNullOrWhiteSpace(url))
-					_b?.Navigate(url);
+					_browser?.Navigate(url);
 			}
 			catch (Exception x)
 			{
@@ -100,8 +100,8 @@ namespace Com.Galnobex.LoIntegration.Web
 		{
 			try
 			{
-				if (_b != null && !string.IsNullOrWhiteSpace(html))
-					_b.DocumentText = html;
+				if (_browser != null && !string.IsNullOrWhiteSpace(html))
+					_browser.DocumentText = html;
 			}
 			catch (Exception x)
 			{
@@ -121,7 +121,7 @@ namespace Com.Galnobex.LoIntegration.Web
 		public void InjectScript(string script)
 		{
 			// Does nothing while no document is loaded.
-			HtmlDocument doc = _b?.Document;
+			HtmlDocument doc = _browser?.Document;
 
 			if (doc != null)
 			{
@@ -131,7 +131,7 @@ namespace Com.Galnobex.LoIntegration.Web
 				// Set on every injection so window.external in the page routes Callback to
 				// ScriptCallback and close to CloseRequest. The callback reads _lastArgs when it
 				// fires, so a callback before any completed page load reports no page.
-				_b.ObjectForScripting =
+				_browser.ObjectForScripting =
 					new ScriptingCallbackEntity(s => ScriptCallback.TryFire(this, new UrlEventArgs(s.Encode64(), _lastArgs?.Main, _lastArgs?.Frames)), 
 						() => CloseRequest.TryFire(this));
 				// Assumes the document has a head element; indexing an empty collection throws.
