@@ -74,8 +74,8 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 		/// </summary>
 		/// <param name="logger">A <see cref="IGalnobexLogger"/> instance for error logging.</param>
 		/// <param name="wb">The <see cref="WebBrowser"/> instance to use for loading pages.</param>
-		/// <param name="aa">The command-line application arguments.</param>
-		public WebTestViewModel(IGalnobexLogger logger, WebBrowser wb, IAppArguments aa)
+		/// <param name="appArguments">The command-line application arguments.</param>
+		public WebTestViewModel(IGalnobexLogger logger, WebBrowser wb, IAppArguments appArguments)
 		{
 			try
 			{
@@ -85,11 +85,11 @@ namespace Com.Galnobex.LoIntegration.ViewModel
 				// unchanged.
 				Window w = Application.Current.MainWindow;
 
-				if (aa.WindowTitle.HasValue() && w != null)
-					w.Title = aa.WindowTitle;
+				if (appArguments.WindowTitle.HasValue() && w != null)
+					w.Title = appArguments.WindowTitle;
 
-				_url = aa.Url;
-				_callbackUrl = aa.CallbackUrl;
+				_url = appArguments.Url;
+				_callbackUrl = appArguments.CallbackUrl;
 
 				// Falls back to a default page when no URL is passed on the command line.
 				if (!Url.HasValue())
