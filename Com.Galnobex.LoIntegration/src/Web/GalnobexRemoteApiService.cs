@@ -114,12 +114,12 @@ namespace Com.Galnobex.LoIntegration.Web
 			return true;
 		}
 
-		private LegacyCallbackResponse ReportResponse(IRestApiResponse rp, [CallerMemberName] string mn = null)
+		private LegacyCallbackResponse ReportResponse(IRestApiResponse response, [CallerMemberName] string caller = null)
 		{
-			var header = rp?.Header;
-			var rawJson = rp?.RawJson;
+			var header = response?.Header;
+			var rawJson = response?.RawJson;
 
-			_logger?.InfoCallerLog($"{mn} result: {header}\n{rawJson}");
+			_logger?.InfoCallerLog($"{caller} result: {header}\n{rawJson}");
 
 			// rawJson is null when the call returned no response; the result then depends on how
 			// FromJson handles null.
