@@ -50,7 +50,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
         /// Guards DumpLogs; when Enter yields null the dump is skipped and queued entries wait in
         /// _pendingLogs for the next one.
         /// </summary>
-        private readonly ReentrancyGuard _g = new ReentrancyGuard(null);
+        private readonly ReentrancyGuard _dumpGuard = new ReentrancyGuard(null);
 
         public GalnobexLogger()
         {
@@ -356,9 +356,9 @@ namespace Com.Galnobex.LoIntegration.Pattern
 
         private void DumpLogs()
         {
-            using (var bu = _g.Enter())
+            using (var guardEntry = _dumpGuard.Enter())
             {
-                if (bu == null) return;
+                if (guardEntry == null) return;
 
                 var newLogs = new List<IGalnobexLog>();
                 while (_pendingLogs.TryDequeue(out var lg))
