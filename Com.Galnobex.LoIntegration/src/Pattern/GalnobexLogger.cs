@@ -134,8 +134,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
             if (formatString.HasValue())
                 s = $"{(prms.Length > 0 ? string.Format(formatString, prms) : formatString)}\n{s}";
 
-            var str = ConstructFullLog(s);
-            SendToDisplay(LoggerLevel.Exception, str);
+            SendToDisplay(LoggerLevel.Exception, ConstructFullLog(s));
         }
 
         public void TraceCallerLog(string logString, string caller = null)
@@ -186,9 +185,8 @@ namespace Com.Galnobex.LoIntegration.Pattern
                 exceptionString.AppendLine(e.StackTrace);
             }
 
-            var str = ConstructFullLog($"{caller}: {logString}\n{exceptionString}");
             // Recorded at Error level, not Exception.
-            SendToDisplay(LoggerLevel.Error, str);
+            SendToDisplay(LoggerLevel.Error, ConstructFullLog($"{caller}: {logString}\n{exceptionString}"));
         }
 
         public void ConditionalTraceCallerLog(bool condition, string logString, string logStringFailure = null, string caller = null)
