@@ -50,7 +50,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
         /// Guards DumpLogs; when Enter yields null the dump is skipped and queued entries wait in
         /// _pendingLogs for the next one.
         /// </summary>
-        private readonly ReentrancyGuard _g = new ReentrancyGuard(null);
+        private readonly ReentrancyGuard _dumpGuard = new ReentrancyGuard(null);
 
         public GalnobexLogger()
         {
@@ -134,8 +134,7 @@ namespace Com.Galnobex.LoIntegration.Pattern
             if (formatString.HasValue())
                 s = $"{(prms.Length > 0 ? string.Format(formatString, prms) : formatString)}\n{s}";
 
-            var str = ConstructFullLog(s);
-            SendToDisplay(LoggerLevel.Exception, str);
+            SendToDisplay(LoggerLevel.Exception, ConstructFullLog(s));
         }
 
         public void TraceCallerLog(string logString, string caller = null)
@@ -186,9 +185,8 @@ namespace Com.Galnobex.LoIntegration.Pattern
                 exceptionString.AppendLine(e.StackTrace);
             }
 
-            var str = ConstructFullLog($"{caller}: {logString}\n{exceptionString}");
             // Recorded at Error level, not Exception.
-            SendToDisplay(LoggerLevel.Error, str);
+            SendToDisplay(LoggerLevel.Error, ConstructFullLog($"{caller}: {logString}\n{exceptionString}"));
         }
 
         public void ConditionalTraceCallerLog(bool condition, string logString, string logStringFailure = null, string caller = null)
@@ -356,9 +354,9 @@ namespace Com.Galnobex.LoIntegration.Pattern
 
         private void DumpLogs()
         {
-            using (var bu = _g.Enter())
+            using (var guardEntry = _dumpGuard.Enter())
             {
-                if (bu == null) return;
+                if (guardEntry == null) return;
 
                 var newLogs = new List<IGalnobexLog>();
                 while (_pendingLogs.TryDequeue(out var lg))
