@@ -232,43 +232,41 @@ namespace Com.Galnobex.DtAppCore.Model
             AppUsabilityState prevState = _currentUsabilityState;
 
 
-            // lh is the remote server's liveness and rh the push connection, so the letters do not
-            // match the local and remote meaning they suggest.
-            bool lh = _rServer.IsLive,
-                 rh = _pushService.IsConnected,
-                 pb = _panicButtonState.IsAvailable,
-                 pr = _userCfgData?.PairingInfo != null,
-                 pp = _userCfgData?.LastPairedButton != null,
-                 pd = _userCfgData?.PairingInfo?.PanicButtonDisabledReason.HasValue(true) == true,
-                 rs = _localServer.IsListening;
+            bool serverLive = _rServer.IsLive,
+                 pushConnected = _pushService.IsConnected,
+                 buttonAvailable = _panicButtonState.IsAvailable,
+                 hasPairingInfo = _userCfgData?.PairingInfo != null,
+                 hasPairedButton = _userCfgData?.LastPairedButton != null,
+                 disabledByServer = _userCfgData?.PairingInfo?.PanicButtonDisabledReason.HasValue(true) == true,
+                 localServerListening = _localServer.IsListening;
 
             // Order sets priority: a server-side disable hides every other fault, then the local
             // listener, then pairing, button, remote server and push channel.
-            if (pd)
+            if (disabledByServer)
             {
                 _currentUsabilityState = AppUsabilityState.AlertsDisabled;
             }
-            else if (!rs)
+            else if (!localServerListening)
             {
                 _currentUsabilityState = AppUsabilityState.LocalServerUnavailable;
             }
-            else if (!pr)
+            else if (!hasPairingInfo)
             {
                 _currentUsabilityState = AppUsabilityState.ApplicationUnpaired;
             }
-            else if (lh && !pb && pp)
+            else if (serverLive && !buttonAvailable && hasPairedButton)
             {
                 _currentUsabilityState = AppUsabilityState.ButtonUnavailable;
             }
-            else if (lh && pb && !pr)
+            else if (serverLive && buttonAvailable && !hasPairingInfo)
             {
                 _currentUsabilityState = AppUsabilityState.ButtonUnpaired;
             }
-            else if (!lh)
+            else if (!serverLive)
             {
                 _currentUsabilityState = AppUsabilityState.RemoteServerUnavailable;
             }
-            else if (!rh)
+            else if (!pushConnected)
             {
                 _currentUsabilityState = AppUsabilityState.PushChannelDown;
             }
