@@ -428,11 +428,11 @@ namespace Com.Galnobex.DtAppCore.Model
             {
                 // t.Result throws if the fetch faulted, so the failure is raised inside the
                 // continuation and not in the returned task.
-                if (CheckRemoteServerIntegrity(t.Result.Item1))
+                if (CheckRemoteServerIntegrity(t.Result.Header))
                 {
                     // A null alert list in a good response counts as no alerts and clears the
                     // local state.
-                    ActOnAlertsUpdate(t.Result.Item2?.Alerts ?? []);
+                    ActOnAlertsUpdate(t.Result.Payload?.Alerts ?? []);
                 }
             });
         }
