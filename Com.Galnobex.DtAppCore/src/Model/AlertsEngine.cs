@@ -551,7 +551,7 @@ namespace Com.Galnobex.DtAppCore.Model
 
                 // The flag is set before the rest is disposed, so a second call does nothing even
                 // if one of these throws.
-                _isDisposed = true;;
+                _isDisposed = true;
                 _panicButtonState.Dispose();
                 _localServer.Dispose();
                 // The close is not awaited, so disposal can return before the push channel is
