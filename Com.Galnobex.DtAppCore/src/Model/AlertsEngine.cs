@@ -410,10 +410,9 @@ namespace Com.Galnobex.DtAppCore.Model
                 // Refresh app components.
                 await ConnectToPusherAsync(pairingInfo.PanicButtonNotificationKey, pairingInfo.PanicButtonNotificationChannel);
 
-                string r = pairingInfo.PanicButtonDisabledReason;
                 // Any non-null reason, even an empty one, marks alerts disabled here, while the
                 // usability check needs a value with content.
-                _alertsDisabled = r != null;
+                _alertsDisabled = pairingInfo.PanicButtonDisabledReason != null;
 
                 TriggerUsabilityCheck();
 
