@@ -393,13 +393,13 @@ namespace Com.Galnobex.DtAppCore.Model
             else
             {
                 // Check the pairing info's integrity and complain if abnormalities are found.
-                string[] ps = pairingInfo.GetIntegrityInfo();
+                string[] invalidProperties = pairingInfo.GetIntegrityInfo();
                 // A non-null list of bad property names means integrity problems; processing still
                 // goes on with the data given.
-                if (ps != null)
+                if (invalidProperties != null)
                 {
                     _appOps.ShowNotificationBalloon("Error processing pairing information from the server");
-                    _logger?.FatalCallerLog($"WARNING: The following properties have invalid values: {string.Join(',', ps)}");
+                    _logger?.FatalCallerLog($"WARNING: The following properties have invalid values: {string.Join(',', invalidProperties)}");
                 }
 
                 if (!pairingInfo.StaffId.HasValue(true))
