@@ -17,7 +17,7 @@ namespace Com.Galnobex.DtAppCore.Controls;
 
 /// <summary>
 /// Borderless, topmost window on one screen that shows the messages of its view model's stack, each
-/// with its buttons. The view model sizes the window around <see cref="BorderOne"/> and shows it;
+/// with its buttons. The view model sizes the window around <see cref="MessageBorder"/> and shows it;
 /// the content stays hidden until <see cref="Ready"/>.
 /// </summary>
 [ExcludeFromCodeCoverage(Justification = "UI Related")]
@@ -46,7 +46,7 @@ public sealed class OverlayWindow : Window
 
       // Full-screen messages sit on the captured screen image; otherwise the window fits the border.
       _root.Children.Add(new Image { Source = ViewModel.BackgroundImage, Stretch = Stretch.Fill });
-      BorderOne = new Border
+      MessageBorder = new Border
       {
          Child = _messages,
          Padding = new Thickness(24),
@@ -55,7 +55,7 @@ public sealed class OverlayWindow : Window
          VerticalAlignment = VerticalAlignment.Center,
          Background = Application.Current.Resources.TryGetValue("ApplicationPageBackgroundThemeBrush", out var bg) ? bg as Brush : null
       };
-      _root.Children.Add(BorderOne);
+      _root.Children.Add(MessageBorder);
       Content = _root;
 
       ((INotifyCollectionChanged)ViewModel.MessageStack.Messages).CollectionChanged += (_, _) => ShowMessages();
@@ -78,7 +78,7 @@ public sealed class OverlayWindow : Window
    /// <summary>
    /// The border around the messages; its size is the content size.
    /// </summary>
-   public Border BorderOne { get; }
+   public Border MessageBorder { get; }
 
    /// <summary>
    /// Shows the content once the window has its size and place.

@@ -58,7 +58,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
          {
             // Subscribes to size changes of the border and applies its current size at once,
             // because the border may already be laid out.
-            _windowReference.BorderOne.SizeChanged += BorderOnSizeChanged;
+            _windowReference.MessageBorder.SizeChanged += BorderOnSizeChanged;
             ProcessSizeChange();
          }
       }
@@ -141,7 +141,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
    {
       if (_windowReference is { } wr)
       {
-         var newSz = new Size(wr.BorderOne.ActualWidth, wr.BorderOne.ActualHeight);
+         var newSz = new Size(wr.MessageBorder.ActualWidth, wr.MessageBorder.ActualHeight);
          SetContentDimensions(newSz);
       }
    }
