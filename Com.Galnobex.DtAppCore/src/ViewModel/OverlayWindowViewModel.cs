@@ -24,7 +24,7 @@ namespace Com.Galnobex.DtAppCore.ViewModel;
 public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewModel
 {
    private BitmapSource? _backgroundImage;
-   private readonly ResettableExec _re = ResettableExec.CreateForDispatcher();
+   private readonly ResettableExec _sizeTrigger = ResettableExec.CreateForDispatcher();
    private readonly Stack<Size> _sizeStack = new();
    private OverlayWindow? _windowReference;
    private MessageBoxOption _mbOption;
@@ -117,7 +117,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
       // Sizes are pushed and applied through the resettable executor, so a burst of changes ends
       // with the most recently pushed size being applied.
       _sizeStack.Push(sz);
-      _re.Trigger(ApplySize);
+      _sizeTrigger.Trigger(ApplySize);
    }
 
    public void OnButtonPressed(MessageBoxParameters message, MessageButton btn) => 
