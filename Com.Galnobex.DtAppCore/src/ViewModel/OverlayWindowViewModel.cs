@@ -141,8 +141,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
    {
       if (_windowReference is { } wr)
       {
-         var newSz = new Size(wr.MessageBorder.ActualWidth, wr.MessageBorder.ActualHeight);
-         SetContentDimensions(newSz);
+         SetContentDimensions(new Size(wr.MessageBorder.ActualWidth, wr.MessageBorder.ActualHeight));
       }
    }
 
