@@ -208,11 +208,11 @@ namespace Com.Galnobex.DtAppCore.Utility
                 var vm = new OverlayWindowViewModel(s);
                 vm.MessageStack.Update(messages);
                 await vm.InitialiseAsync(displayOption);
-                var div = new OverlayWindow(vm);
+                var window = new OverlayWindow(vm);
                 // Hooked only after the view model is initialised and the window built, so a
                 // failure never leaves a subscribed handler behind.
                 vm.ButtonPressed += OverlayWindowOnButtonPressed;
-                return div;
+                return window;
             }
             catch (Exception e)
             {
