@@ -97,7 +97,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
       {
          // Message 5, button 101 clears the button pairing. The early return skips setting
          // ClickAction, so the message is not closed from here.
-         case 5:
+         case (int)AppMessages.MessageIds.UnpairButton:
             if (btnId == 101)
             {
                await _engine.ClearButtonPairingAsync();
@@ -108,7 +108,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
 
          // Message 9, button 100 opens the unpair message on top of it. The early return leaves
          // this message open as well.
-         case 9:
+         case (int)AppMessages.MessageIds.PairingIssue:
             if (btnId == 100)
             {
                await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsUnpairButton);
