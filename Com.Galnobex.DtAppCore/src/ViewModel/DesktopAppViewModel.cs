@@ -89,8 +89,8 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
    private async void MsgManagerOnOverlayWindowButtonClicked(object? sender, OverlayWindowButtonClickedEventArgs e)
    {
       var msg   = e.Message;
-      var p     = e.Message.Tag as IPanicAlert;
-      var id    = p == null ? msg.Id.ExtractInteger() : 0;
+      var alert = e.Message.Tag as IPanicAlert;
+      var id    = alert == null ? msg.Id.ExtractInteger() : 0;
       var btnId = e.Button.Id;
 
       switch (id)
@@ -118,16 +118,16 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
             break;
 
          // On every other message, buttons 103 and 104 answer the panic alert with true or false.
-         // p is null when the Tag is not an IPanicAlert.
+         // alert is null when the Tag is not an IPanicAlert.
          default:
             switch (btnId)
             {
                case 103:
-                  _engine.RespondToPanicAlert(true,  p);
+                  _engine.RespondToPanicAlert(true,  alert);
                   break;
          
                case 104:
-                  _engine.RespondToPanicAlert(false, p);
+                  _engine.RespondToPanicAlert(false, alert);
                   break;
             }
 
