@@ -3,7 +3,7 @@ namespace Com.Galnobex.DtAppCore.Views
     /// <summary>
     /// TestingMainView
     /// </summary>
-    public sealed partial class TestingMainView : global::Microsoft.UI.Xaml.Controls.Page
+    public sealed partial class TestingMainView : Microsoft.UI.Xaml.Controls.Page
     {
         public TestingMainView()
         {
@@ -13,6 +13,6 @@ namespace Com.Galnobex.DtAppCore.Views
         /// <summary>
         /// Set before the page loads; x:Bind won't see later replacement.
         /// </summary>
-        public global::Com.Galnobex.DtAppCore.Interfaces.ViewModel.IDesktopAppViewModel ViewModel { get; set; }
+        public Com.Galnobex.DtAppCore.Interfaces.ViewModel.IDesktopAppViewModel ViewModel { get; set; }
     }
 }
