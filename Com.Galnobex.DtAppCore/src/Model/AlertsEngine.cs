@@ -232,43 +232,41 @@ namespace Com.Galnobex.DtAppCore.Model
             AppUsabilityState prevState = _currentUsabilityState;
 
 
-            // lh is the remote server's liveness and rh the push connection, so the letters do not
-            // match the local and remote meaning they suggest.
-            bool lh = _rServer.IsLive,
-                 rh = _pushService.IsConnected,
-                 pb = _panicButtonState.IsAvailable,
-                 pr = _userCfgData?.PairingInfo != null,
-                 pp = _userCfgData?.LastPairedButton != null,
-                 pd = _userCfgData?.PairingInfo?.PanicButtonDisabledReason.HasValue(true) == true,
-                 rs = _localServer.IsListening;
+            bool serverLive = _rServer.IsLive,
+                 pushConnected = _pushService.IsConnected,
+                 buttonAvailable = _panicButtonState.IsAvailable,
+                 hasPairingInfo = _userCfgData?.PairingInfo != null,
+                 hasPairedButton = _userCfgData?.LastPairedButton != null,
+                 disabledByServer = _userCfgData?.PairingInfo?.PanicButtonDisabledReason.HasValue(true) == true,
+                 localServerListening = _localServer.IsListening;
 
             // Order sets priority: a server-side disable hides every other fault, then the local
             // listener, then pairing, button, remote server and push channel.
-            if (pd)
+            if (disabledByServer)
             {
                 _currentUsabilityState = AppUsabilityState.AlertsDisabled;
             }
-            else if (!rs)
+            else if (!localServerListening)
             {
                 _currentUsabilityState = AppUsabilityState.LocalServerUnavailable;
             }
-            else if (!pr)
+            else if (!hasPairingInfo)
             {
                 _currentUsabilityState = AppUsabilityState.ApplicationUnpaired;
             }
-            else if (lh && !pb && pp)
+            else if (serverLive && !buttonAvailable && hasPairedButton)
             {
                 _currentUsabilityState = AppUsabilityState.ButtonUnavailable;
             }
-            else if (lh && pb && !pr)
+            else if (serverLive && buttonAvailable && !hasPairingInfo)
             {
                 _currentUsabilityState = AppUsabilityState.ButtonUnpaired;
             }
-            else if (!lh)
+            else if (!serverLive)
             {
                 _currentUsabilityState = AppUsabilityState.RemoteServerUnavailable;
             }
-            else if (!rh)
+            else if (!pushConnected)
             {
                 _currentUsabilityState = AppUsabilityState.PushChannelDown;
             }
@@ -395,13 +393,13 @@ namespace Com.Galnobex.DtAppCore.Model
             else
             {
                 // Check the pairing info's integrity and complain if abnormalities are found.
-                string[] ps = pairingInfo.GetIntegrityInfo();
+                string[] invalidProperties = pairingInfo.GetIntegrityInfo();
                 // A non-null list of bad property names means integrity problems; processing still
                 // goes on with the data given.
-                if (ps != null)
+                if (invalidProperties != null)
                 {
                     _appOps.ShowNotificationBalloon("Error processing pairing information from the server");
-                    _logger?.FatalCallerLog($"WARNING: The following properties have invalid values: {string.Join(',', ps)}");
+                    _logger?.FatalCallerLog($"WARNING: The following properties have invalid values: {string.Join(',', invalidProperties)}");
                 }
 
                 if (!pairingInfo.StaffId.HasValue(true))
@@ -412,10 +410,9 @@ namespace Com.Galnobex.DtAppCore.Model
                 // Refresh app components.
                 await ConnectToPusherAsync(pairingInfo.PanicButtonNotificationKey, pairingInfo.PanicButtonNotificationChannel);
 
-                string r = pairingInfo.PanicButtonDisabledReason;
                 // Any non-null reason, even an empty one, marks alerts disabled here, while the
                 // usability check needs a value with content.
-                _alertsDisabled = r != null;
+                _alertsDisabled = pairingInfo.PanicButtonDisabledReason != null;
 
                 TriggerUsabilityCheck();
 
@@ -430,11 +427,11 @@ namespace Com.Galnobex.DtAppCore.Model
             {
                 // t.Result throws if the fetch faulted, so the failure is raised inside the
                 // continuation and not in the returned task.
-                if (CheckRemoteServerIntegrity(t.Result.Item1))
+                if (CheckRemoteServerIntegrity(t.Result.Header))
                 {
                     // A null alert list in a good response counts as no alerts and clears the
                     // local state.
-                    ActOnAlertsUpdate(t.Result.Item2?.Alerts ?? []);
+                    ActOnAlertsUpdate(t.Result.Payload?.Alerts ?? []);
                 }
             });
         }
@@ -553,7 +550,7 @@ namespace Com.Galnobex.DtAppCore.Model
 
                 // The flag is set before the rest is disposed, so a second call does nothing even
                 // if one of these throws.
-                _isDisposed = true;;
+                _isDisposed = true;
                 _panicButtonState.Dispose();
                 _localServer.Dispose();
                 // The close is not awaited, so disposal can return before the push channel is

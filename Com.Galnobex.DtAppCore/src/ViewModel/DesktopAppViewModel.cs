@@ -89,15 +89,15 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
    private async void MsgManagerOnOverlayWindowButtonClicked(object? sender, OverlayWindowButtonClickedEventArgs e)
    {
       var msg   = e.Message;
-      var p     = e.Message.Tag as IPanicAlert;
-      var id    = p == null ? msg.Id.ExtractInteger() : 0;
+      var alert = e.Message.Tag as IPanicAlert;
+      var id    = alert == null ? msg.Id.ExtractInteger() : 0;
       var btnId = e.Button.Id;
 
       switch (id)
       {
          // Message 5, button 101 clears the button pairing. The early return skips setting
          // ClickAction, so the message is not closed from here.
-         case 5:
+         case (int)AppMessages.MessageIds.UnpairButton:
             if (btnId == 101)
             {
                await _engine.ClearButtonPairingAsync();
@@ -108,7 +108,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
 
          // Message 9, button 100 opens the unpair message on top of it. The early return leaves
          // this message open as well.
-         case 9:
+         case (int)AppMessages.MessageIds.PairingIssue:
             if (btnId == 100)
             {
                await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsUnpairButton);
@@ -118,16 +118,16 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
             break;
 
          // On every other message, buttons 103 and 104 answer the panic alert with true or false.
-         // p is null when the Tag is not an IPanicAlert.
+         // alert is null when the Tag is not an IPanicAlert.
          default:
             switch (btnId)
             {
                case 103:
-                  _engine.RespondToPanicAlert(true,  p);
+                  _engine.RespondToPanicAlert(true,  alert);
                   break;
          
                case 104:
-                  _engine.RespondToPanicAlert(false, p);
+                  _engine.RespondToPanicAlert(false, alert);
                   break;
             }
 

@@ -24,7 +24,7 @@ namespace Com.Galnobex.DtAppCore.ViewModel;
 public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewModel
 {
    private BitmapSource? _backgroundImage;
-   private readonly ResettableExec _re = ResettableExec.CreateForDispatcher();
+   private readonly ResettableExec _sizeTrigger = ResettableExec.CreateForDispatcher();
    private readonly Stack<Size> _sizeStack = new();
    private OverlayWindow? _windowReference;
    private MessageBoxOption _mbOption;
@@ -58,7 +58,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
          {
             // Subscribes to size changes of the border and applies its current size at once,
             // because the border may already be laid out.
-            _windowReference.BorderOne.SizeChanged += BorderOnSizeChanged;
+            _windowReference.MessageBorder.SizeChanged += BorderOnSizeChanged;
             ProcessSizeChange();
          }
       }
@@ -117,7 +117,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
       // Sizes are pushed and applied through the resettable executor, so a burst of changes ends
       // with the most recently pushed size being applied.
       _sizeStack.Push(sz);
-      _re.Trigger(ApplySize);
+      _sizeTrigger.Trigger(ApplySize);
    }
 
    public void OnButtonPressed(MessageBoxParameters message, MessageButton btn) => 
@@ -141,8 +141,7 @@ public sealed class OverlayWindowViewModel : ViewModelBase, IOverlayWindowViewMo
    {
       if (_windowReference is { } wr)
       {
-         var newSz = new Size(wr.BorderOne.ActualWidth, wr.BorderOne.ActualHeight);
-         SetContentDimensions(newSz);
+         SetContentDimensions(new Size(wr.MessageBorder.ActualWidth, wr.MessageBorder.ActualHeight));
       }
    }
 
