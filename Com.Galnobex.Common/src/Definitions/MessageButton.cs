@@ -15,52 +15,52 @@ public record MessageButton(int Id, string Text, bool Accent = false)
     /// <summary>
     /// Zero value <see cref="MessageButton"/> with no display must be declared thus to avoid ambiguity with null.
     /// </summary>
-    public static MessageButton None = new(0, string.Empty);
+    public static MessageButton None = new((int)MessageButtonId.None, string.Empty);
 
     /// <summary>
     /// Standard "Ok" button
     /// </summary>
-    public static MessageButton Ok = new(1, "OK", true);
+    public static MessageButton Ok = new((int)MessageButtonId.Ok, "OK", true);
 
     /// <summary>
     /// Standard "Cancel" button
     /// </summary>
-    public static MessageButton Cancel = new(2, "Cancel");
+    public static MessageButton Cancel = new((int)MessageButtonId.Cancel, "Cancel");
 
     /// <summary>
     /// Standard "Yes" button
     /// </summary>
-    public static MessageButton Yes = new(3, "Yes", true);
+    public static MessageButton Yes = new((int)MessageButtonId.Yes, "Yes", true);
 
     /// <summary>
     /// Standard "No" button
     /// </summary>
-    public static MessageButton No = new(4, "No");
+    public static MessageButton No = new((int)MessageButtonId.No, "No");
 
     /// <summary>
     /// Standard "Abort" button.
     /// </summary>
-    public static MessageButton Abort = new(5, "Abort");
+    public static MessageButton Abort = new((int)MessageButtonId.Abort, "Abort");
 
     /// <summary>
     /// Standard "Retry" button.
     /// </summary>
-    public static MessageButton Retry = new(6, "Retry");
+    public static MessageButton Retry = new((int)MessageButtonId.Retry, "Retry");
 
     /// <summary>
     /// Standard "Dismiss" button..
     /// </summary>
-    public static MessageButton Dismiss = new(7, "Dismiss", true);
+    public static MessageButton Dismiss = new((int)MessageButtonId.Dismiss, "Dismiss", true);
 
     /// <summary>
     /// "Dismiss" button with no accent.
     /// </summary>
-    public static MessageButton DismissNoAccent = new(7, "Dismiss", false);
+    public static MessageButton DismissNoAccent = new((int)MessageButtonId.Dismiss, "Dismiss", false);
 
     /// <summary>
     /// "Dismiss Now" button .
     /// </summary>
-    public static MessageButton DismissNow = new(8, "Dismiss now", true);
+    public static MessageButton DismissNow = new((int)MessageButtonId.DismissNow, "Dismiss now", true);
 
     /// <summary>
     /// Bindable Command with the identification parameters as input parameter.
@@ -70,5 +70,5 @@ public record MessageButton(int Id, string Text, bool Accent = false)
     /// <summary>
     /// True if valid
     /// </summary>
-    public bool IsValid => Id != 0 && Text.HasValue(true);
+    public bool IsValid => Id != (int)MessageButtonId.None && Text.HasValue(true);
 }
