@@ -73,22 +73,22 @@ public class MessageBoxParameters(
         {
             // Buttons are taken in fixed order, ButtonOne before ButtonTwo, so the first entry is
             // always ButtonOne when it is valid.
-            List<MessageButton> l = [];
+            List<MessageButton> buttons = [];
             // ButtonOne is read without a null check; SetButtons accepts null, and a null
             // ButtonOne would throw here.
             if (ButtonOne.IsValid)
             {
-                l.Add(ButtonOne);
+                buttons.Add(ButtonOne);
             }
             // A button counts only when IsValid holds, so MessageButton.None or a button with
             // empty text is left out of the array.
             if (ButtonTwo?.IsValid == true)
             {
-                l.Add(ButtonTwo);
+                buttons.Add(ButtonTwo);
             }
             // A new array is built on every read, so bindings receive a fresh instance after each
             // notification.
-            return [.. l];
+            return [.. buttons];
         }
     }
 
@@ -205,15 +205,15 @@ public class MessageBoxParameters(
         // above 1, so 1 and 0 give an empty suffix.
         SubSubMessageItems = [new(string.Format(msg, _countdownValue, _countdownValue > 1 ? "s" : string.Empty), true)];
 
-        bool inRange = false;
-        // This is an assignment, not a comparison; inRange becomes true once the count reaches 0.
-        if (inRange = _countdownValue == 0)
+        bool countdownEnded = false;
+        // This is an assignment, not a comparison; countdownEnded becomes true once the count reaches 0.
+        if (countdownEnded = _countdownValue == 0)
         {
             // Resetting to -1 ends InCountdown and lets the next call start again at 5.
             _countdownValue = -1;
         }
         // Returns false on the call that shows 0, so a timer loop stops after six ticks.
-        return !inRange;
+        return !countdownEnded;
     }
 
     /// <summary>
