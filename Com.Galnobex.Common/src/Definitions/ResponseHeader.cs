@@ -44,14 +44,14 @@ public class ResponseHeader
 /// <summary>
 /// String item to be included in a collection.
 /// </summary>
-/// <param name="v"></param>
+/// <param name="value"></param>
 /// <param name="bold"></param>
-public class StringItem(string v, bool bold = false)
+public class StringItem(string value, bool bold = false)
 {
     /// <summary>
     /// Value
     /// </summary>
-    public string Value => v;
+    public string Value => value;
     /// <summary>
     /// True if Bold indicated.
     /// </summary>
