@@ -307,14 +307,14 @@ public class ObservableCollectionEx<T> : Collection<T>, INotifyCollectionChanged
     /// <summary>
     /// Method to create body that suppresses the object's native events during construction.
     /// </summary>
-    /// <param name="a">a pure function</param>
-    private void WrapOp(Action a)
+    /// <param name="action">a pure function</param>
+    private void WrapOp(Action action)
     {
         // _suppress is a counter, so nested calls stay quiet until every wrapper has exited.
         Interlocked.Increment(ref _suppress);
         // With no try/finally, an exception here leaves _suppress raised, and later changes stop
         // notifying.
-        a.Invoke();
+        action.Invoke();
         Interlocked.Decrement(ref _suppress);
     }
 

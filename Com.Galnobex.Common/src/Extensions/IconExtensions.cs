@@ -18,12 +18,12 @@ public static class IconExtensions
     /// <summary>
     /// Load a resource specific icon
     /// </summary>
-    public static Icon? LoadIcon(this Assembly a, string name)
+    public static Icon? LoadIcon(this Assembly assembly, string name)
     {
         try
         {
             // The resource is looked up in the given assembly, and a missing resource gives null.
-            using var stm = a.GetManifestResourceStream(name);
+            using var stm = assembly.GetManifestResourceStream(name);
             return stm != null ? new Icon(stm) : null;
         }
         catch (Exception ex)
