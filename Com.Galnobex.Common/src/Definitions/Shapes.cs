@@ -9,12 +9,12 @@ namespace Com.Galnobex.Common.Definitions
     /// <summary>A simple size based on integers</summary>
     public record IntSize(int Width, int Height)
     {
-        public static implicit operator global::Windows.Foundation.Size(IntSize sz)
+        public static implicit operator Windows.Foundation.Size(IntSize sz)
         {
             return new(sz.Width, sz.Height);
         }
 
-        public static implicit operator IntSize(global::Windows.Foundation.Size sz)
+        public static implicit operator IntSize(Windows.Foundation.Size sz)
         {
             // Casting truncates toward zero, e.g. 10.9 becomes 10.
             return new((int) sz.Width, (int) sz.Height);
@@ -25,13 +25,13 @@ namespace Com.Galnobex.Common.Definitions
     [DebuggerDisplay("{Left},{Top},{Right},{Bottom} ({Width},{Height})")]
     public record IntRect(int Left, int Top, int Width, int Height)
     {
-        /// <summary>Casts the rect into a <see cref="global::Windows.Graphics.RectInt32"/></summary>
+        /// <summary>Casts the rect into a <see cref="Windows.Graphics.RectInt32"/></summary>
         /// <param name="r"></param>
-        public static implicit operator global::Windows.Graphics.RectInt32(IntRect r) => new(r.Left, r.Top, r.Width, r.Height);
+        public static implicit operator Windows.Graphics.RectInt32(IntRect r) => new(r.Left, r.Top, r.Width, r.Height);
         /// <summary>The size of the rect</summary>
-        public global::Windows.Graphics.SizeInt32 Size => new(Width, Height);
+        public Windows.Graphics.SizeInt32 Size => new(Width, Height);
         /// <summary>Gets the position of the rectangle</summary>
-        public global::Windows.Graphics.PointInt32 Position => new(Left, Top);
+        public Windows.Graphics.PointInt32 Position => new(Left, Top);
         /// <summary>The right border (Left + Width)</summary>
         public int Right => Left + Width;
         /// <summary>The bottom border (Top + Height)</summary>

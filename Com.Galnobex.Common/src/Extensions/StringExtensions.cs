@@ -326,10 +326,10 @@ namespace Com.Galnobex.Common.Extensions
             // Blank strings leave the clipboard untouched and return false.
             if (self.HasValue())
             {
-                var data = new global::Windows.ApplicationModel.DataTransfer.DataPackage();
+                var data = new Windows.ApplicationModel.DataTransfer.DataPackage();
                 data.SetText(self);
                 // The clipboard must be set from a UI thread.
-                global::Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(data);
+                Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(data);
                 return true;
             }
             return false;
