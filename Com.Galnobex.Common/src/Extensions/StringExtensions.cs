@@ -121,7 +121,7 @@ namespace Com.Galnobex.Common.Extensions
         /// <param name="self">The path </param>
         /// <param name="ext"></param>
         /// <returns></returns>
-        public static string SafeSetExtension(this string self, string ext) => self.HasValue() && ext.HasValue() ? Path.ChangeExtension(self, ext) : (string)null;
+        public static string SafeSetExtension(this string self, string ext) => self.HasValue() && ext.HasValue() ? Path.ChangeExtension(self, ext) : null;
         /// <summary>Looking towards root (which is in the direction of "..") for a directory</summary>
         /// <param name="path">The start path</param>
         /// <param name="findDir">The directory to search for going towards the root</param>
@@ -222,7 +222,7 @@ namespace Com.Galnobex.Common.Extensions
         /// <param name="withExtension">True to include the extension</param>
         /// <returns>The filename from this path</returns>
         public static string FileFromPath(this string path, bool withExtension = true) =>
-            path.HasValue() ? withExtension ? Path.GetFileName(path) : Path.GetFileNameWithoutExtension(path) : (string)null;
+            path.HasValue() ? withExtension ? Path.GetFileName(path) : Path.GetFileNameWithoutExtension(path) : null;
         /// <summary>Updates a file path with a different extension</summary>
         /// <param name="path"></param>
         /// <param name="ext"></param>
@@ -231,7 +231,7 @@ namespace Com.Galnobex.Common.Extensions
         /// <summary>Gets the directory of path</summary>
         /// <param name="path"></param>
         /// <returns>The directory path from the file</returns>
-        public static string DirectoryFromPath(this string path) => path.HasValue() ? Path.GetDirectoryName(path) : (string)null;
+        public static string DirectoryFromPath(this string path) => path.HasValue() ? Path.GetDirectoryName(path) : null;
         /// <summary>Get's the last file write time for a file without throwing an exception</summary>
         /// <param name="path"></param>
         /// <returns>The datetime or null if it could not be determined</returns>
