@@ -34,8 +34,7 @@ namespace Com.Galnobex.Common.Extensions
                             // Encoded as JPEG, so the image is compressed lossily and transparency
                             // is dropped before decoding into a BitmapImage.
                             captureBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                            byte[] ba = memoryStream.ToArray();
-                            return await ba.GetBitmapAsync();
+                            return await memoryStream.ToArray().GetBitmapAsync();
                         }
                     }
                 }
