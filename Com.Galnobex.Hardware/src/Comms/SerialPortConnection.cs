@@ -138,7 +138,7 @@ public class SerialPortConnection : ISerialPortConnection
         if (this._serialPort == null)
         {
             this.logger?.TraceCallerLog("No connection - attempting to connect now");
-            this.AttemptReconnectAsync();
+            this.AttemptReconnect();
             return;
         }
 
@@ -165,7 +165,7 @@ public class SerialPortConnection : ISerialPortConnection
         }
     }
 
-    private void AttemptReconnectAsync()
+    private void AttemptReconnect()
     {
         try
         {
@@ -321,7 +321,7 @@ public class SerialPortConnection : ISerialPortConnection
 
     private void KickOffConnect()
     {
-        this.AttemptReconnectAsync();
+        this.AttemptReconnect();
     }
 }
 
