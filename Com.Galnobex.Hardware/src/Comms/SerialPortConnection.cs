@@ -103,7 +103,7 @@ public class SerialPortConnection : ISerialPortConnection
             serial = new SerialPort(comPort, this.settings.BaudRate, Parity.None, 8, StopBits.One);
             serial.DataReceived += this.SerialPortOnDataReceived;
             serial.ErrorReceived += this.SerialPortOnErrorReceived;
-            serial.DtrEnable = this.settings.DtsEnable;
+            serial.DtrEnable = this.settings.DtrEnable;
             serial.RtsEnable = this.settings.RtsEnable;
             serial.Open();
             // let ready through after a short delay to give us the chance to turn of the LED etc.
@@ -332,5 +332,5 @@ public record SerialPortSettings(
     string Name,
     int BaudRate = 9600,
     bool RtsEnable = false,
-    bool DtsEnable = false,
+    bool DtrEnable = false,
     int TimeoutMsecs = 3000);
