@@ -83,7 +83,7 @@ public class PanicButtonPortOpsEmulator : ISerialPortOps
 
     private void Delay(int msecDelay)
     {
-        System.Threading.Thread.Sleep(msecDelay);
+        Thread.Sleep(msecDelay);
     }
 
     private void AnalogWrite(int pin, int brightness)

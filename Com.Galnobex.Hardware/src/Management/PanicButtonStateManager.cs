@@ -304,7 +304,7 @@ namespace Com.Galnobex.Hardware.Management
         {
             // Port names are upper-cased and de-duplicated so each physical port is checked once,
             // whatever case it was reported in.
-            var comPorts = System.IO.Ports.SerialPort.GetPortNames()
+            var comPorts = SerialPort.GetPortNames()
                 .Select(s => s.ToUpper())
                 .Distinct()
                 .ToList();
