@@ -20,15 +20,15 @@ public class PanicButtonPortOpsEmulator : ISerialPortOps
     private const int LOW = 0;
     private int _buttonPinValue;
     private int _ledPinValue;
-    private readonly System.Timers.Timer _dt;
+    private readonly System.Timers.Timer _processingTimer;
 
     public PanicButtonPortOpsEmulator()
     {
         // Each tick handles at most one queued message, so commands sent quickly in a row are
         // applied one per 100 ms tick.
-        _dt = new System.Timers.Timer(100);
-        _dt.Elapsed += ProcessingLoop;
-        _dt.Start();
+        _processingTimer = new System.Timers.Timer(100);
+        _processingTimer.Elapsed += ProcessingLoop;
+        _processingTimer.Start();
     }
 
     private int _fadeAmount = 10;
@@ -201,6 +201,6 @@ public class PanicButtonPortOpsEmulator : ISerialPortOps
 
     public void Dispose()
     {
-        this._dt.Dispose();
+        this._processingTimer.Dispose();
     }
 }

@@ -15,7 +15,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
 {
     private const int ButtonPin = 9;
     private const int LedPin = 10;
-    private readonly RestrictedRepeatTimer _dt;
+    private readonly RestrictedRepeatTimer _processingTimer;
     private readonly RestrictedRepeatTimer _pingLoop;
     private const int HIGH = 255;
     private const int LOW = 0;
@@ -49,7 +49,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
         Identifier = $"{nameof(PanicButtonPortOpsEmulatorV2)}\\{Guid.NewGuid():N}";
         // The link is down until the first ping, so the LED starts with the no-signal flash.
         setDefaultLedParameters();
-        _dt = new RestrictedRepeatTimer(100, ProcessingLoop, false);
+        _processingTimer = new RestrictedRepeatTimer(100, ProcessingLoop, false);
         // Queues a "p" every 1.5 s, which keeps the emulated link connected without any caller.
         _pingLoop = new RestrictedRepeatTimer(1500, () => { _msgQueue.Enqueue("p"); }, true);
     }
@@ -308,7 +308,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
 
     public void Dispose()
     {
-        this._dt.Dispose();
+        this._processingTimer.Dispose();
         this._pingLoop.Dispose();
     }
 }
