@@ -37,7 +37,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
     private int _flashPeriod;
     private int _flashOnLength;
     private float _pulsePeriod;
-    private float _activePulsePeriod;
+    private float _pulseDirection;
     private int _flashElapsed;
     private bool _pulse;
     private readonly ConcurrentQueue<string> _msgQueue = new();
@@ -222,16 +222,16 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
     {
         // The step is the number of elapsed pulse periods, so a late tick catches up in one jump
         // instead of drifting.
-        _ledState += (int)(_activePulsePeriod * factor);
+        _ledState += (int)(_pulseDirection * factor);
         if (_ledState >= HIGH)
         {
-            _activePulsePeriod = -1;
+            _pulseDirection = -1;
             _ledState = HIGH;
         }
 
         if (_ledState <= 0)
         {
-            _activePulsePeriod = 1;
+            _pulseDirection = 1;
             _ledState = 0;
         }
 
@@ -302,7 +302,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
             _pulsePeriod = _flashPeriod / 510f;
         else
             _pulsePeriod = 0;
-        _activePulsePeriod = 1;
+        _pulseDirection = 1;
         _flashElapsed = 0;
     }
 
