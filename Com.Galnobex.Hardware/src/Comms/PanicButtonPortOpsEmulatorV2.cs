@@ -209,11 +209,11 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
         }
     }
 
-    private void applyLed(int b)
+    private void applyLed(int brightness)
     {
-        if (b != _ledState)
+        if (brightness != _ledState)
         {
-            _ledState = b;
+            _ledState = brightness;
             digitalWrite(ledPin, _ledState);
         }
     }
