@@ -15,7 +15,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
 {
     private const int ButtonPin = 9;
     private const int LedPin = 10;
-    private readonly RestrictedRepeatTimer _dt;
+    private readonly RestrictedRepeatTimer _processingTimer;
     private readonly RestrictedRepeatTimer _pingLoop;
     private const int HIGH = 255;
     private const int LOW = 0;
@@ -37,7 +37,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
     private int _flashPeriod;
     private int _flashOnLength;
     private float _pulsePeriod;
-    private float _activePulsePeriod;
+    private float _pulseDirection;
     private int _flashElapsed;
     private bool _pulse;
     private readonly ConcurrentQueue<string> _msgQueue = new();
@@ -49,7 +49,7 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
         Identifier = $"{nameof(PanicButtonPortOpsEmulatorV2)}\\{Guid.NewGuid():N}";
         // The link is down until the first ping, so the LED starts with the no-signal flash.
         setDefaultLedParameters();
-        _dt = new RestrictedRepeatTimer(100, ProcessingLoop, false);
+        _processingTimer = new RestrictedRepeatTimer(100, ProcessingLoop, false);
         // Queues a "p" every 1.5 s, which keeps the emulated link connected without any caller.
         _pingLoop = new RestrictedRepeatTimer(1500, () => { _msgQueue.Enqueue("p"); }, true);
     }
@@ -209,11 +209,11 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
         }
     }
 
-    private void applyLed(int b)
+    private void applyLed(int brightness)
     {
-        if (b != _ledState)
+        if (brightness != _ledState)
         {
-            _ledState = b;
+            _ledState = brightness;
             digitalWrite(ledPin, _ledState);
         }
     }
@@ -222,16 +222,16 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
     {
         // The step is the number of elapsed pulse periods, so a late tick catches up in one jump
         // instead of drifting.
-        _ledState += (int)(_activePulsePeriod * factor);
+        _ledState += (int)(_pulseDirection * factor);
         if (_ledState >= HIGH)
         {
-            _activePulsePeriod = -1;
+            _pulseDirection = -1;
             _ledState = HIGH;
         }
 
         if (_ledState <= 0)
         {
-            _activePulsePeriod = 1;
+            _pulseDirection = 1;
             _ledState = 0;
         }
 
@@ -302,13 +302,13 @@ public class PanicButtonPortOpsEmulatorV2 : ISerialPortOps
             _pulsePeriod = _flashPeriod / 510f;
         else
             _pulsePeriod = 0;
-        _activePulsePeriod = 1;
+        _pulseDirection = 1;
         _flashElapsed = 0;
     }
 
     public void Dispose()
     {
-        this._dt.Dispose();
+        this._processingTimer.Dispose();
         this._pingLoop.Dispose();
     }
 }

@@ -103,7 +103,7 @@ public class SerialPortConnection : ISerialPortConnection
             serial = new SerialPort(comPort, this.settings.BaudRate, Parity.None, 8, StopBits.One);
             serial.DataReceived += this.SerialPortOnDataReceived;
             serial.ErrorReceived += this.SerialPortOnErrorReceived;
-            serial.DtrEnable = this.settings.DtsEnable;
+            serial.DtrEnable = this.settings.DtrEnable;
             serial.RtsEnable = this.settings.RtsEnable;
             serial.Open();
             // let ready through after a short delay to give us the chance to turn of the LED etc.
@@ -138,7 +138,7 @@ public class SerialPortConnection : ISerialPortConnection
         if (this._serialPort == null)
         {
             this.logger?.TraceCallerLog("No connection - attempting to connect now");
-            this.AttemptReconnectAsync();
+            this.AttemptReconnect();
             return;
         }
 
@@ -165,7 +165,7 @@ public class SerialPortConnection : ISerialPortConnection
         }
     }
 
-    private void AttemptReconnectAsync()
+    private void AttemptReconnect()
     {
         try
         {
@@ -321,7 +321,7 @@ public class SerialPortConnection : ISerialPortConnection
 
     private void KickOffConnect()
     {
-        this.AttemptReconnectAsync();
+        this.AttemptReconnect();
     }
 }
 
@@ -332,5 +332,5 @@ public record SerialPortSettings(
     string Name,
     int BaudRate = 9600,
     bool RtsEnable = false,
-    bool DtsEnable = false,
+    bool DtrEnable = false,
     int TimeoutMsecs = 3000);
