@@ -98,7 +98,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
          // Message 5, button 101 clears the button pairing. The early return skips setting
          // ClickAction, so the message is not closed from here.
          case (int)AppMessages.MessageIds.UnpairButton:
-            if (btnId == 101)
+            if (btnId == AppMessages.YesUnpairButton.Id)
             {
                await _engine.ClearButtonPairingAsync();
                return;
@@ -109,7 +109,7 @@ public sealed class DesktopAppViewModel : ViewModelBase, IDesktopAppViewModel
          // Message 9, button 100 opens the unpair message on top of it. The early return leaves
          // this message open as well.
          case (int)AppMessages.MessageIds.PairingIssue:
-            if (btnId == 100)
+            if (btnId == AppMessages.UnpairButton.Id)
             {
                await _msgManager.ShowAsync(MessageBoxOption.Normal, AppMessages.PanicAlertsUnpairButton);
                return;
