@@ -289,11 +289,11 @@ public sealed class GalnobexRemoteApiService : RestApiClientBase, IGalnobexRemot
     /// <summary>
     /// The member name is captured automatically for the log line.
     /// </summary>
-    private ResponseHeader ReportResponse(IRestApiResponse rp, [CallerMemberName] string mn = null)
+    private ResponseHeader ReportResponse(IRestApiResponse response, [CallerMemberName] string caller = null)
     {
-        var ret = rp?.Header;
+        var ret = response?.Header;
                 
-        _logger?.InfoCallerLog($"{mn} result: {ret}");
+        _logger?.InfoCallerLog($"{caller} result: {ret}");
 
         return ret;
     }
