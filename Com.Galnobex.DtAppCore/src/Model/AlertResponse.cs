@@ -30,7 +30,7 @@ public class AlertResponse : IAlertResponse
     /// <summary>
     /// None means not yet resolved from Action.
     /// </summary>
-    private ResponseAction _ra;
+    private ResponseAction _actionType;
 
     [JsonIgnore]
     public ResponseAction ActionType
@@ -39,25 +39,25 @@ public class AlertResponse : IAlertResponse
         {
             // Resolved lazily from the Action text; an unrecognized text stays None and is checked
             // again on the next read.
-            if (_ra == ResponseAction.None)
+            if (_actionType == ResponseAction.None)
             {
                 if (Action == ResponseAction.Responding.GetAttachedDescription())
                 {
-                    _ra = ResponseAction.Responding;
+                    _actionType = ResponseAction.Responding;
                 }
                 else if (Action == ResponseAction.NotResponding.GetAttachedDescription())
                 {
-                    _ra = ResponseAction.NotResponding;
+                    _actionType = ResponseAction.NotResponding;
                 }
             }
 
-            return _ra;
+            return _actionType;
         }
         set
         {
-            _ra = value;
+            _actionType = value;
             // Setting the type also rewrites Action so the serialized text matches.
-            Action = _ra.GetAttachedDescription();
+            Action = _actionType.GetAttachedDescription();
         }
     }
 }
